@@ -5,7 +5,7 @@ using System.Linq;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using DX80MultiHopRadio;
+using static MultihopConfigurationTool.DX80MultiHopRadio;
 namespace MultihopConfigurationTool
 {
     #region MHInputBase

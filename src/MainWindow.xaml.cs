@@ -8,8 +8,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Controls;
-using DX80MultiHopRadio = CoreFunctionHelper.DX80MultiHopRadio;
-using Modbus = CoreFunctionHelper.Modbus;
+using DX80MultiHopRadio = MultihopConfigurationTool.DX80MultiHopRadio;
 using System.IO.Ports;
 
 namespace MultihopConfigurationTool
@@ -25,6 +24,8 @@ namespace MultihopConfigurationTool
             // for bindings, whatever the OS culture is.
             this.Language = XmlLanguage.GetLanguage(new System.Globalization.CultureInfo("en-us").IetfLanguageTag);
             InitializeComponent();
+            WatcherCommand.ClassOwner = this;
+            DataContext = new ViewModels.BaseVM();
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Xceed.Wpf.Toolkit;
-using BannerWirelessDevice;
 using Microsoft.Win32;
 using IntelHex;
 using Bootloader;

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 
 namespace MultihopConfigurationTool
 {
-	public class TransactionWatcher
+	public partial class TransactionWatcher : Window
 	{
 		protected AsyncObservableCollection<string> _transactionBuffer;
 		protected int _maxEntries;
@@ -58,6 +58,7 @@ namespace MultihopConfigurationTool
 		#region Constructors
 		public TransactionWatcher() : base()
 		{
+			InitializeComponent();
 			TransactionBuffer = new AsyncObservableCollection<string>();
 			MaxEntries = 6000;
 		}

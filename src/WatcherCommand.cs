@@ -12,7 +12,7 @@ namespace MultihopConfigurationTool
         public AsyncCommand SendCommand { get; protected set; }
         public AsyncObservableCollection<string> TheSource { get; set; }
 
-        protected TrafficWatcher _theWatcher { get; set; }
+        protected TransactionWatcher _theWatcher { get; set; }
 
         protected bool _cleaningup { get; set; }
 
@@ -38,11 +38,11 @@ namespace MultihopConfigurationTool
             _cleaningup = false;
             // A new window is created on every execution, so closing and reopening the log always
             // shows the current source and title.
-            _theWatcher = new TrafficWatcher()
+            _theWatcher = new TransactionWatcher()
             {
                 Title = WatcherTitle,
                 Owner = ClassOwner,
-                TransactionLog = TheSource
+                TransactionBuffer = TheSource
             };
             _theWatcher.Show();
             CommandManager.InvalidateRequerySuggested();

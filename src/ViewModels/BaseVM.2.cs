@@ -14,7 +14,6 @@ using Banner.BootLoaderLibrary;
 using System.Net.NetworkInformation;
 using System.Threading;
 using static MultihopConfigurationTool.DX80MultiHopRadio;
-using static MultihopConfigurationTool.wkTS78Node;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace MultihopConfigurationTool.ViewModels

@@ -27,6 +27,7 @@ namespace MultihopConfigurationTool.ViewModels
             IOPanel = 0x0020,
             DeviceRestorePanel = 0x0040,
             RemapRegisterValuesGrid = 0x0080,
+            All = DeviceAddressPanel | DeviceTypePanel | SystemParametersPanel | RemapRegisterGrid | IOPanel | DeviceRestorePanel | RemapRegisterValuesGrid,
         }
         private ElementsToEnable _CurrentlyEnabled = ~ElementsToEnable.None;
 
@@ -753,6 +754,488 @@ namespace MultihopConfigurationTool.ViewModels
         #endregion Data properties and Field
 
         #endregion Device Methods
+
+        #region Constructor
+        private readonly Dispatcher _dispatcher;
+        private int? _currentISMRadioID;
+        private int _newISMRadioID = 1;
+
+        public const string CancelVerbiage = "Cancel";
+
+        public enum DisplayStatus
+        {
+            Info,
+            Success,
+            Error,
+        }
+
+        public BaseVM()
+        {
+            _dispatcher = Dispatcher.CurrentDispatcher;
+            _mainDevice = new BannerWirelessDevice();
+            _ApplicationLog = new AsyncObservableCollection<string>();
+            TrafficWatcherCommand = new WatcherCommand(false, null) { WatcherTitle = "Traffic watcher", TheSource = _ApplicationLog };
+
+            // The status text clears itself a while after an operation ends, and the progress bar
+            // empties a moment after it filled.
+            _statusTextUpdateTimer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(5) };
+            _statusTextUpdateTimer.Tick += (s, e) => { _statusTextUpdateTimer.Stop(); StatusText = ""; };
+            _progBarUpdateTimer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(1) };
+            _progBarUpdateTimer.Tick += (s, e) => { _progBarUpdateTimer.Stop(); MainProgBarValue = 0; };
+
+            AsyncCommand.CancellationAction = CancelRunningOperation;
+            RegisterViewControl.CancellationAction = CancelRunningOperation;
+            _currentRegisterViewerVM = new RegisterViewControl()
+            {
+                RemoteReadFunction = RegisterViewRead,
+                RemoteWriteFunction = RegisterViewWrite,
+            };
+            GetISMRadioIDCommand = new DXMISMCommand(() => ISMRadioID(false));
+            SetISMRadioIDCommand = new DXMISMCommand(() => ISMRadioID(true));
+
+            ConnectionInit();
+            ConfigurationInit();
+        }
+        #endregion Constructor
+
+        #region Comms lock and status
+        /// <summary>
+        /// Takes the comms for one operation of the given number of progress steps. Only a
+        /// connection attempt may take them while not connected.
+        /// </summary>
+        private bool LockComms(string action, bool connecting = false, int progressSteps = 4)
+        {
+            lock (_commsLock)
+            {
+                if (_usingComms || !(connecting || Connected))
+                {
+                    return false;
+                }
+                _usingComms = true;
+            }
+            UsingTheComms = true;
+            AsyncCommand.CommsAvailable = false;
+            MainProgBarMax = progressSteps;
+            MainProgBarValue = 0;
+            StatusText = action;
+            if (!string.IsNullOrEmpty(action))
+            {
+                AddToAppWatcher(action, DisplayStatus.Info);
+            }
+            return true;
+        }
+
+        private void UnlockComms(string result, DisplayStatus status)
+        {
+            LastAppResultStatus = status;
+            LastAppResultString = result;
+            StatusText = result;
+            AddToAppWatcher(result, status);
+            MainProgBarValue = MainProgBarMax;
+            UsingTheComms = false;
+            AsyncCommand.CommsAvailable = true;
+            lock (_commsLock)
+            {
+                _usingComms = false;
+            }
+            _dispatcher.BeginInvoke(new Action(() =>
+            {
+                _statusTextUpdateTimer.Start();
+                _progBarUpdateTimer.Start();
+                CommandManager.InvalidateRequerySuggested();
+            }));
+        }
+
+        private void IntProgressBarUpdater(int steps)
+        {
+            MainProgBarValue = Math.Min(MainProgBarValue + steps, MainProgBarMax);
+        }
+
+        private void AddToAppWatcher(string entry, DisplayStatus status)
+        {
+            _ApplicationLog.Add(string.Format("{0:HH:mm:ss.fff} {1}: {2}", DateTime.Now, status, entry));
+        }
+
+        private void CancelRunningOperation()
+        {
+            try
+            {
+                _AppWideTokenSource.Cancel();
+            }
+            catch (ObjectDisposedException)
+            {
+                // the operation has already ended
+            }
+        }
+
+        public int MainProgBarMax
+        {
+            get { return _mainProgBarMax; }
+            set { _mainProgBarMax = value; NotifyPropertyChanged(nameof(MainProgBarMax)); }
+        }
+
+        public int MainProgBarValue
+        {
+            get { return _mainProgBarValue; }
+            set { _mainProgBarValue = value; NotifyPropertyChanged(nameof(MainProgBarValue)); }
+        }
+
+        public string LastAppResultString
+        {
+            get { return _lastAppResultString; }
+            set { _lastAppResultString = value; NotifyPropertyChanged(nameof(LastAppResultString)); }
+        }
+
+        public DisplayStatus LastAppResultStatus
+        {
+            get { return _lastAppResultStatus; }
+            set { _lastAppResultStatus = value; NotifyPropertyChanged(nameof(LastAppResultStatus)); }
+        }
+
+        public string StatusText
+        {
+            get { return _StatusText; }
+            set { _StatusText = value; NotifyPropertyChanged(nameof(StatusText)); }
+        }
+
+        public bool UsingTheComms
+        {
+            get { return _usingTheComms; }
+            set { _usingTheComms = value; NotifyPropertyChanged(nameof(UsingTheComms)); }
+        }
+
+        public string AppVersion
+        {
+            get { return "Version " + typeof(BaseVM).Assembly.GetName().Version.ToString(); }
+        }
+
+        public ICommand TrafficWatcherCommand { get; private set; }
+        #endregion Comms lock and status
+
+        #region Connection
+        public ICommand RefreshCommPortsCommand { get; private set; }
+        public ICommand ConnectCommand { get; private set; }
+        public ICommand ForceConnectCommand { get; private set; }
+
+        /// <summary>
+        /// Setting it also tells every command whether it may run: the connection, a local
+        /// serial line for reprogramming and a DXM for its ISM radio.
+        /// </summary>
+        public bool Connected
+        {
+            get { return _mainDevice.Connected; }
+            set { _mainDevice.Connected = value; NotifyPropertyChanged(nameof(Connected)); }
+        }
+
+        public bool IsConnectedOnLocalSerial
+        {
+            get { return Connected && _mainDevice.Connection == Comms.ConnectionType.Serial; }
+        }
+
+        public string ConnectionStatus
+        {
+            get { return Connected ? "Connected (" + _mainDevice.Connection + ")" : "Not connected"; }
+        }
+
+        public Comms.ConnectionType ConnectType
+        {
+            get
+            {
+                if (TCPChecked) return Comms.ConnectionType.TCP;
+                if (DXMSerialChecked) return Comms.ConnectionType.DXMSerial;
+                if (DXMTCPChecked) return VPNChecked ? Comms.ConnectionType.DXMTCP_VPN : Comms.ConnectionType.DXMTCP;
+                return Comms.ConnectionType.Serial;
+            }
+            set
+            {
+                TCPChecked = value == Comms.ConnectionType.TCP;
+                DXMSerialChecked = value == Comms.ConnectionType.DXMSerial;
+                DXMTCPChecked = value == Comms.ConnectionType.DXMTCP || value == Comms.ConnectionType.DXMTCP_VPN;
+                VPNChecked = value == Comms.ConnectionType.DXMTCP_VPN;
+                SerialChecked = !(TCPChecked || DXMSerialChecked || DXMTCPChecked);
+            }
+        }
+
+        public bool SerialChecked
+        {
+            get { return _serialChecked; }
+            set { _serialChecked = value; ConnectionKindChanged(nameof(SerialChecked)); }
+        }
+
+        public bool TCPChecked
+        {
+            get { return _tcpChecked; }
+            set { _tcpChecked = value; ConnectionKindChanged(nameof(TCPChecked)); }
+        }
+
+        public bool DXMSerialChecked
+        {
+            get { return _dxmSerialChecked; }
+            set { _dxmSerialChecked = value; ConnectionKindChanged(nameof(DXMSerialChecked)); }
+        }
+
+        public bool DXMTCPChecked
+        {
+            get { return _dxmTCPChecked; }
+            set { _dxmTCPChecked = value; ConnectionKindChanged(nameof(DXMTCPChecked)); }
+        }
+
+        public bool VPNChecked
+        {
+            get { return _vpnChecked; }
+            set { _vpnChecked = value; ConnectionKindChanged(nameof(VPNChecked)); }
+        }
+
+        private void ConnectionKindChanged(string name)
+        {
+            NotifyPropertyChanged(name);
+            NotifyPropertyChanged(nameof(ConnectType));
+            IsSerial = SerialChecked || DXMSerialChecked;
+            IsTCP = TCPChecked || DXMTCPChecked;
+            IsDXMConnection = DXMSerialChecked || DXMTCPChecked;
+        }
+
+        /// <summary>
+        /// Milliseconds to wait for a reply.
+        /// </summary>
+        public int Timeout
+        {
+            get { return _mainDevice.TimeOut; }
+            set { _mainDevice.TimeOut = value; TimeoutSec = value / 1000.0; NotifyPropertyChanged(nameof(Timeout)); }
+        }
+
+        public bool EchoCancellation
+        {
+            get { return _echoCancellation; }
+            set { _echoCancellation = value; NotifyPropertyChanged(nameof(EchoCancellation)); }
+        }
+
+        public bool IsMHDeviceAddress
+        {
+            get { return _isMHDeviceAddress; }
+            set { _isMHDeviceAddress = value; NotifyPropertyChanged(nameof(IsMHDeviceAddress)); }
+        }
+
+        public bool UseMasterPing
+        {
+            get { return _useMasterPing; }
+            set { _useMasterPing = value; NotifyPropertyChanged(nameof(UseMasterPing)); }
+        }
+
+        /// <summary>
+        /// The address of the radio the tool talks to: a slave ID, or a device address when
+        /// ModbusMasterISMHID is set.
+        /// </summary>
+        public int ModbusMasterID
+        {
+            get { return _ModbusMasterID; }
+            set { _ModbusMasterID = value; NotifyPropertyChanged(nameof(ModbusMasterID)); }
+        }
+
+        public bool ModbusMasterISMHID
+        {
+            get { return _ModbusMasterISMHID; }
+            set { _ModbusMasterISMHID = value; NotifyPropertyChanged(nameof(ModbusMasterISMHID)); }
+        }
+
+        private void RefreshCommPorts()
+        {
+            CommPortOptions = SerialPort.GetPortNames().ToList();
+            if (!CommPortOptions.Contains(CommPort))
+            {
+                CommPort = CommPortOptions.FirstOrDefault() ?? "";
+            }
+        }
+
+        /// <summary>
+        /// Opens the connect dialog with the Connect tab's settings; after a connection the tab
+        /// shows the settings that were saved for it.
+        /// </summary>
+        private void Connect()
+        {
+            ConfigureCommsWindow window = new ConfigureCommsWindow()
+            {
+                Owner = Application.Current.MainWindow,
+                TryToConnect = ConnectWrapper,
+                ForceToConnect = ForceConnectWrapper,
+                ModbusPing = ModbusPingWrapper,
+            };
+            // The connection type goes first, since choosing it resets the port, timeout and baud
+            // rate that follow.
+            window.ConnectType = ConnectType;
+            window.CommPort = CommPort;
+            window.BaudRate = BaudRate;
+            window.Parity = Parity;
+            window.DeviceIPAddress = DeviceIPAddress;
+            window.TCPPort = TCPPort;
+            window.LineSilence = LineSilence;
+            window.TimeoutSec = Timeout / 1000.0;
+            window.Retries = Retries;
+            window.ModbusID = ModbusMasterID;
+            window.IsMHDeviceAddress = ModbusMasterISMHID;
+            window.EchoCancellation = EchoCancellation;
+            window.MasterPingAddress = MasterPingAddress;
+            window.rbManual.IsChecked = !UseMasterPing;
+            window.ShowDialog();
+            if (Connected)
+            {
+                LoadLastCommsSettings();
+            }
+        }
+
+        private void ForceConnect()
+        {
+            ForceConnectWrapper(IsMHDeviceAddress, ModbusMasterID, ConnectType, BaudRate, Parity, CommPort, DeviceIPAddress, TCPPort, LineSilence, Timeout, Retries, EchoCancellation);
+        }
+        #endregion Connection
+
+        #region Device access
+        private Task<Dictionary<ushort, ushort?>> ReadMHConfigData(List<ushort> registers, int slaveID, int? deviceAddress)
+        {
+            return Task.Run(() => _mainDevice.DX80Multihop_ReadConfigData(slaveID, deviceAddress, registers));
+        }
+
+        private Task<bool> SendMHConfigData(Dictionary<ushort, ushort> configData, int slaveID, int? deviceAddress)
+        {
+            return Task.Run(() => _mainDevice.DX80Multihop_WriteConfigData(slaveID, deviceAddress, configData));
+        }
+
+        /// <summary>
+        /// Reads the radio's model and part number; a known model becomes the configuration
+        /// radio's type.
+        /// </summary>
+        private async Task<bool> ReadMHDeviceType(int slaveID, int? deviceAddress)
+        {
+            List<ushort> values = await Task.Run(() => _mainDevice.ReadHoldingRegisters(slaveID, deviceAddress, DX80MultiHopRadio.ModelRegister, 3));
+            if (values == null || values[0] == (ushort)DX80MultiHopRadio.MHRadioType.None || !Enum.IsDefined(typeof(DX80MultiHopRadio.MHRadioType), values[0]))
+            {
+                return false;
+            }
+            ConfigurationRadio.RadioType = ((DX80MultiHopRadio.MHRadioType)values[0]).ToString();
+            AddToAppWatcher(string.Format("Found {0}, part number {1}", ConfigurationRadio.RadioType, (values[1] << 16) | values[2]), DisplayStatus.Info);
+            return true;
+        }
+
+        /// <summary>
+        /// The register view's read: a device address goes through slave ID 250. The timeout is
+        /// in seconds.
+        /// </summary>
+        private List<ushort?> RegisterViewRead(int slaveID, ushort start, ushort count, int timeOut, bool isMHAddress)
+        {
+            List<ushort> values = null;
+            if (LockComms("", false, 1))
+            {
+                _AppWideTokenSource = new CancellationTokenSource();
+                _mainDevice.StopToken = _AppWideTokenSource.Token;
+                values = isMHAddress ? _mainDevice.ReadHoldingRegisters(250, slaveID, start, count, timeOut * 1000)
+                                     : _mainDevice.ReadHoldingRegisters(slaveID, null, start, count, timeOut * 1000);
+                UnlockComms(string.Format("{0} reading {1} registers from {2}", values != null ? "Success" : "Failed", count, start),
+                    values != null ? DisplayStatus.Success : DisplayStatus.Error);
+            }
+            return values?.Select(x => (ushort?)x).ToList();
+        }
+
+        /// <summary>
+        /// The register view's write: the values up to the first empty cell are written.
+        /// </summary>
+        private bool RegisterViewWrite(int slaveID, ushort start, List<ushort?> values, int timeOut, bool isMHAddress)
+        {
+            bool success = false;
+            List<ushort> toWrite = values.TakeWhile(x => x.HasValue).Select(x => x.Value).ToList();
+            if (toWrite.Count > 0 && LockComms("", false, 1))
+            {
+                _AppWideTokenSource = new CancellationTokenSource();
+                _mainDevice.StopToken = _AppWideTokenSource.Token;
+                success = isMHAddress ? _mainDevice.WriteHoldingRegisters(250, slaveID, start, toWrite, timeOut * 1000)
+                                      : _mainDevice.WriteHoldingRegisters(slaveID, null, start, toWrite, timeOut * 1000);
+                UnlockComms(string.Format("{0} writing {1} registers from {2}", success ? "Success" : "Failed", toWrite.Count, start),
+                    success ? DisplayStatus.Success : DisplayStatus.Error);
+            }
+            return success;
+        }
+
+        public RegisterViewControl CurrentRegisterViewer
+        {
+            get { return _currentRegisterViewerVM; }
+        }
+        #endregion Device access
+
+        #region DXM ISM radio
+        public ICommand GetISMRadioIDCommand { get; private set; }
+        public ICommand SetISMRadioIDCommand { get; private set; }
+
+        public int? CurrentISMRadioID
+        {
+            get { return _currentISMRadioID; }
+            set { _currentISMRadioID = value; NotifyPropertyChanged(nameof(CurrentISMRadioID)); }
+        }
+
+        public int NewISMRadioID
+        {
+            get { return _newISMRadioID; }
+            set { _newISMRadioID = value; NotifyPropertyChanged(nameof(NewISMRadioID)); }
+        }
+
+        /// <summary>
+        /// Reads, or first writes, the slave ID of the DXM's ISM radio, a register of the DXM
+        /// itself.
+        /// </summary>
+        private async Task ISMRadioID(bool write)
+        {
+            if (LockComms(write ? "Set ISM radio ID" : "Get ISM radio ID", false, 2))
+            {
+                _AppWideTokenSource = new CancellationTokenSource();
+                _mainDevice.StopToken = _AppWideTokenSource.Token;
+                ushort newID = (ushort)NewISMRadioID;
+                bool success = !write || await Task.Run(() => _mainDevice.WriteHoldingRegisters(BannerWirelessDevice.DXMSlaveID, null, DX80MultiHopRadio.ISMRadioIDRegister, new List<ushort> { newID }));
+                IntProgressBarUpdater(1);
+                List<ushort> values = success ? await Task.Run(() => _mainDevice.ReadHoldingRegisters(BannerWirelessDevice.DXMSlaveID, null, DX80MultiHopRadio.ISMRadioIDRegister, 1)) : null;
+                CurrentISMRadioID = values?[0];
+                UnlockComms(values != null ? "ISM radio ID " + values[0] : "Unable to reach the DXM", values != null ? DisplayStatus.Success : DisplayStatus.Error);
+            }
+        }
+        #endregion DXM ISM radio
+
+        #region Notification and errors
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        public event EventHandler<System.ComponentModel.DataErrorsChangedEventArgs> ErrorsChanged;
+
+        public bool HasErrors
+        {
+            get { return ErrorCollection.Count > 0; }
+        }
+
+        public System.Collections.IEnumerable GetErrors(string propertyName)
+        {
+            List<string> errors;
+            return propertyName != null && ErrorCollection.TryGetValue(propertyName, out errors) ? errors : null;
+        }
+
+        /// <summary>
+        /// A change of the connection also goes to the commands' shared flags and the status bar.
+        /// </summary>
+        protected void NotifyPropertyChanged(string propertyName)
+        {
+            if (propertyName == nameof(Connected))
+            {
+                _statusIndicatorBool = Connected;
+                AsyncCommand.Connected = Connected;
+                AsyncCommand.CommsAvailable = !_usingComms;
+                AsyncCommandOverSerial.SerialConnection = IsConnectedOnLocalSerial;
+                DXMISMCommand.IsConnectedOnDXM = Connected && IsDXMDevice;
+                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(StatusIndicatorColor)));
+                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(ConnectionStatus)));
+                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(IsConnectedOnLocalSerial)));
+                _dispatcher.BeginInvoke(new Action(CommandManager.InvalidateRequerySuggested));
+            }
+            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
+
+        private bool IsDXMDevice
+        {
+            get { return _mainDevice.Connection == Comms.ConnectionType.DXMSerial || _mainDevice.Connection == Comms.ConnectionType.DXMTCP || _mainDevice.Connection == Comms.ConnectionType.DXMTCP_VPN; }
+        }
+        #endregion Notification and errors
 
         #region Misc
         private bool _newISMRadioIDEnabled;
