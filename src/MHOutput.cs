@@ -1025,7 +1025,7 @@ namespace MultihopConfigurationTool
             if (IsDigital == true)
             {
                 addressPos = _TypeToRegisterStart[_OutType];
-                foreach (OutputOffset off in Enum.GetValues(typeof(OutputOffset)))
+                foreach (DiscreteOffset off in Enum.GetValues(typeof(DiscreteOffset)))
                 {
                     registers.Add((ushort)(addressPos + (ushort)off));
                 }
