@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace MultihopConfigurationTool.Tests
+{
+    public class DeviceTests
+    {
+        public static IEnumerable<object[]> Lines()
+        {
+            return new[] { new object[] { Comms.ConnectionType.TCP }, new object[] { Comms.ConnectionType.Serial } };
+        }
+
+        [Theory]
+        [MemberData(nameof(Lines))]
+        public void FindsRolesAndTheMaster(Comms.ConnectionType connection)
+        {
+            using (StandInLine line = new StandInLine(connection))
+            {
+                Assert.Equal(DX80MultiHopRadio.RadioRole.Slave, line.Device.DX80Multihop_GetRole(11, null, null));
+                Assert.Equal(DX80MultiHopRadio.RadioRole.Repeater, line.Device.DX80Multihop_GetRole(250, 6, null));
+                int slaveID, deviceAddress;
+                Assert.True(line.Device.DX80Multihop_GetMasterAddress(out slaveID, out deviceAddress, null, 0, null));
+                Assert.Equal(1, slaveID);
+                Assert.Equal(0, deviceAddress);
+                Assert.False(line.Device.DX80Multihop_GetMasterAddress(out slaveID, out deviceAddress, null, 5, null));
+            }
+        }
+
+        [Theory]
+        [MemberData(nameof(Lines))]
+        public void WritesAndReadsRegistersBySlaveIDAndByDeviceAddress(Comms.ConnectionType connection)
+        {
+            using (StandInLine line = new StandInLine(connection))
+            {
+                Dictionary<ushort, ushort> values = new Dictionary<ushort, ushort> { { 1, 10 }, { 2, 20 }, { 2001, 1 }, { 6201, 2001 } };
+                Assert.True(line.Device.DX80Multihop_WriteConfigData(11, null, values));
+                Dictionary<ushort, ushort?> read = line.Device.DX80Multihop_ReadConfigData(250, 5, new ushort[] { 2, 1, 2001, 101 });
+                Assert.Equal(new Dictionary<ushort, ushort?> { { 1, 10 }, { 2, 20 }, { 2001, 1 }, { 101, 1 } }, read);
+                Assert.Equal(new List<ushort> { 0, 0 }, line.Device.ReadHoldingRegisters(12, null, 1, 2));
+            }
+        }
+
+        [Theory]
+        [MemberData(nameof(Lines))]
+        public void InitializesWithEachFlag(Comms.ConnectionType connection)
+        {
+            using (StandInLine line = new StandInLine(connection))
+            {
+                BannerWirelessDevice device = line.Device;
+                Dictionary<ushort, ushort> changed = new Dictionary<ushort, ushort> { { 2001, 1 }, { 6000, 80 }, { 7011, 9 } };
+                Assert.True(device.DX80Multihop_WriteConfigData(11, null, changed));
+                Assert.True(device.DX80Multihop_InitializeDevice(11, DX80MultiHopRadio.ResetParameters.DefaultIOConfig, null));
+                Assert.Equal(new ushort?[] { 0, 80, 9 }, device.DX80Multihop_ReadConfigData(11, null, changed.Keys).Values);
+                Assert.True(device.DX80Multihop_InitializeDevice(11, DX80MultiHopRadio.ResetParameters.DefaultSystemParams, null));
+                Assert.Equal(new ushort?[] { 0, 40, 9 }, device.DX80Multihop_ReadConfigData(11, null, changed.Keys).Values);
+                Assert.True(device.DX80Multihop_InitializeDevice(250, DX80MultiHopRadio.ResetParameters.InitFromSerial, 9));
+                Assert.Equal(new ushort?[] { 0, 40, 5 }, device.DX80Multihop_ReadConfigData(11, null, changed.Keys).Values);
+            }
+        }
+
+        [Theory]
+        [MemberData(nameof(Lines))]
+        public void PresetsDiscreteAndUniversalCounters(Comms.ConnectionType connection)
+        {
+            using (StandInLine line = new StandInLine(connection))
+            {
+                DX80MultiHopRadio radio = new DX80MultiHopRadio() { RadioType = "DXM150x2" };
+                MHInput discrete = radio.Inputs[0], universal = radio.Inputs[6];
+                Assert.True(line.Device.DX80Multihop_SendPresetCounterValue(11, discrete.DiscreteCounterPresetRegister, 0x0001, 0x2345, null, false));
+                Assert.True(line.Device.DX80Multihop_SendPresetCounterValue(250, universal.UniversalCounterPresetRegister, 0x0006, 0x0007, 5, true));
+                Assert.Equal(new List<ushort> { 0x0001, 0x2345 }, line.Device.ReadHoldingRegisters(11, null, (ushort)(discrete.DiscreteCounterPresetRegister + 6), 2));
+                // the load register is back to 0 and the counter holds the preset
+                Assert.Equal(new List<ushort> { 0, 0, 0x0006, 0x0007 }, line.Device.ReadHoldingRegisters(11, null, (ushort)(universal.UniversalCounterPresetRegister + 2), 4));
+            }
+        }
+
+        [Theory]
+        [MemberData(nameof(Lines))]
+        public void FailsOnAnExceptionASilentDeviceAndACancel(Comms.ConnectionType connection)
+        {
+            using (StandInLine line = new StandInLine(connection))
+            {
+                BannerWirelessDevice device = line.Device;
+                Assert.Null(device.ReadHoldingRegisters(11, null, 50, 1));
+                Assert.False(device.WriteHoldingRegisters(11, null, 7005, new List<ushort> { 1 }));
+
+                Stopwatch waited = Stopwatch.StartNew();
+                Assert.Equal(DX80MultiHopRadio.RadioRole.None, device.DX80Multihop_GetRole(99, null, null));
+                Assert.InRange(waited.ElapsedMilliseconds, (device.Retries + 1) * device.TimeOut, 10 * device.TimeOut);
+
+                using (CancellationTokenSource stop = new CancellationTokenSource(200))
+                {
+                    device.StopToken = stop.Token;
+                    waited.Restart();
+                    Assert.Null(device.ReadHoldingRegisters(99, null, 1, 1, 60000));
+                    Assert.InRange(waited.ElapsedMilliseconds, 150, 5000);
+                }
+            }
+        }
+
+        [Fact]
+        public void ReadsAndSendsAWholeRadioConfiguration()
+        {
+            using (StandInLine line = new StandInLine(Comms.ConnectionType.TCP))
+            {
+                DX80MultiHopRadio radio = new DX80MultiHopRadio() { RadioType = "DXM150x2" };
+                radio.SetConfigurationData(RadioModelTests.EveryRegister());
+                Assert.True(line.Device.DX80Multihop_WriteConfigData(250, 5, radio.GetConfigurationData()));
+
+                DX80MultiHopRadio readBack = new DX80MultiHopRadio() { RadioType = "DXM150x2" };
+                Dictionary<ushort, ushort?> data = line.Device.DX80Multihop_ReadConfigData(11, null, readBack.RegistersToRead());
+                Assert.Equal(readBack.RegistersToRead().Distinct().Count(), data.Count);
+                readBack.SetConfigurationData(data);
+                Assert.Equal(radio.GetConfigurationData(), readBack.GetConfigurationData());
+            }
+        }
+    }
+}
