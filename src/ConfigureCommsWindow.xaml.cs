@@ -457,9 +457,9 @@ namespace MultihopConfigurationTool
                               {
                                    role = await Task.Run(() => TryToConnect(isDeviceID, DeviceID, commType, baud, parity, commPort, iP, port, lineSilence, timeout, retries, token));
 
-                                   // Any role other than MultiHopMaster counts as success here, so
-                                   // a master answer is reported as a failure.
-                                   gotanID = (role != DX80MultiHopRadio.RadioRole.MultiHopMaster);
+                                   // Any role other than None counts as success here; None is the
+                                   // answer of a failed attempt.
+                                   gotanID = (role != DX80MultiHopRadio.RadioRole.None);
                               }
                          }
                          // The source is disposed after the awaited work and before the status

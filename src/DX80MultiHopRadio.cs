@@ -147,20 +147,20 @@ namespace MultihopConfigurationTool
         }
 
         /// <summary>
-        /// One flash pattern: 128 slices, slice 0 in bit 0 of LowField and slice 127 in bit 63 of
-        /// HighField.
+        /// One flash pattern, the one an output's FlashIndex selects: 128 slices, slice 0 in bit 0
+        /// of LowField and slice 127 in bit 63 of HighField.
         /// </summary>
         public class FlashPattern : INotifyPropertyChanged
         {
             private ulong _lowField;
             private ulong _highField;
 
-            public FlashPattern(int index)
+            public FlashPattern(int flashIndex)
             {
-                Index = index;
+                FlashIndex = flashIndex;
             }
 
-            public int Index { get; private set; }
+            public int FlashIndex { get; private set; }
 
             public ulong LowField
             {
@@ -225,6 +225,14 @@ namespace MultihopConfigurationTool
         public List<FlashPattern> FlashPatterns { get; private set; }
         public List<RemapRegister> RemapTable { get; private set; }
 
+        /// <summary>
+        /// The inputs' numbers as shown, from 1.
+        /// </summary>
+        public List<int> InputNumbers
+        {
+            get { return Inputs.Select(x => x.IONumber + 1).ToList(); }
+        }
+
         public int NumberOfFlashPatterns
         {
             get { return FlashPatterns.Count; }
@@ -284,7 +292,7 @@ namespace MultihopConfigurationTool
                 }
                 for (int i = 0; i < model.FlashPatterns; i++)
                 {
-                    FlashPatterns.Add(new FlashPattern(i));
+                    FlashPatterns.Add(new FlashPattern(i + 1));
                 }
             }
 
@@ -301,6 +309,7 @@ namespace MultihopConfigurationTool
         {
             OnPropertyChanged(nameof(RadioType));
             OnPropertyChanged(nameof(Inputs));
+            OnPropertyChanged(nameof(InputNumbers));
             OnPropertyChanged(nameof(Outputs));
             OnPropertyChanged(nameof(FlashPatterns));
             OnPropertyChanged(nameof(NumberOfFlashPatterns));
@@ -351,7 +360,7 @@ namespace MultihopConfigurationTool
             configData.Add(TimeSliceRegister, (ushort)RadioTimeSlice);
             foreach (FlashPattern pattern in FlashPatterns)
             {
-                ushort start = (ushort)(FlashPatternStart + pattern.Index * RegistersPerFlashPattern);
+                ushort start = (ushort)(FlashPatternStart + (pattern.FlashIndex - 1) * RegistersPerFlashPattern);
                 for (int word = 0; word < 4; word++)
                 {
                     configData.Add((ushort)(start + word), (ushort)(pattern.LowField >> (16 * word)));
@@ -404,7 +413,7 @@ namespace MultihopConfigurationTool
 
             foreach (FlashPattern pattern in FlashPatterns)
             {
-                ushort start = (ushort)(FlashPatternStart + pattern.Index * RegistersPerFlashPattern);
+                ushort start = (ushort)(FlashPatternStart + (pattern.FlashIndex - 1) * RegistersPerFlashPattern);
                 pattern.LowField = ReadField(configData, start, pattern.LowField);
                 pattern.HighField = ReadField(configData, (ushort)(start + 4), pattern.HighField);
             }

@@ -90,6 +90,15 @@ namespace MultihopConfigurationTool
             set { _temperature = value; OnPropertyChanged(); }
         }
 
+        /// <summary>
+        /// ExtendedInRead as the 16-bit field the ExtendedInRead control shows.
+        /// </summary>
+        public ushort ExtendedInReadField
+        {
+            get { return (ushort)ExtendedInRead; }
+            set { ExtendedInRead = (ExtendedInputRead)value; OnPropertyChanged(); }
+        }
+
         public bool HasUniversal
         {
             get { return InType == InputType.Universal; }
@@ -200,6 +209,7 @@ namespace MultihopConfigurationTool
             _prevSwitchPowerValueInvolts = voltage == null ? MHBoostValues.Off_Voltage : MHBoostValues.UshortVoltage(voltage.Value, IsDXM100x1);
             FireAllBaseProps();
             FireAllSwitchPowerProps();
+            OnPropertyChanged(nameof(ExtendedInReadField));
         }
 
         /// <summary>

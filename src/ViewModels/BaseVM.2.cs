@@ -568,6 +568,7 @@ namespace MultihopConfigurationTool.ViewModels
             Properties.Settings.Default.LastConnection = _mainDevice.Connection.ToString("g");
             Properties.Settings.Default.LastCommPort = _mainDevice.CommPort;
             Properties.Settings.Default.LastIPAddress = _mainDevice.DeviceIP.ToString();
+            Properties.Settings.Default.LastPort = _mainDevice.TCPPort;
             Properties.Settings.Default.LastGatewayModbusID = deviceID;
             Properties.Settings.Default.LastBaudRate = _mainDevice.BaudRate;
             Properties.Settings.Default.LastParity = _mainDevice.Parity.ToString();

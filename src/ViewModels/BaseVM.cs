@@ -1085,7 +1085,7 @@ namespace MultihopConfigurationTool.ViewModels
 
         private void ForceConnect()
         {
-            ForceConnectWrapper(IsMHDeviceAddress, ModbusMasterID, ConnectType, BaudRate, Parity, CommPort, DeviceIPAddress, TCPPort, LineSilence, Timeout, Retries, EchoCancellation);
+            ForceConnectWrapper(ModbusMasterISMHID, ModbusMasterID, ConnectType, BaudRate, Parity, CommPort, DeviceIPAddress, TCPPort, LineSilence, Timeout, Retries, EchoCancellation);
         }
         #endregion Connection
 

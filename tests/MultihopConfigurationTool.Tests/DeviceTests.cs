@@ -102,6 +102,19 @@ namespace MultihopConfigurationTool.Tests
         }
 
         [Fact]
+        public void ThroughADXMReachesTheRadiosAndSetsTheISMRadioID()
+        {
+            using (StandInLine line = new StandInLine(Comms.ConnectionType.DXMTCP))
+            {
+                BannerWirelessDevice device = line.Device;
+                Assert.Equal(DX80MultiHopRadio.RadioRole.Slave, device.DX80Multihop_GetRole(250, 5, null));
+                Assert.Equal(new List<ushort> { 1 }, device.ReadHoldingRegisters(BannerWirelessDevice.DXMSlaveID, null, DX80MultiHopRadio.ISMRadioIDRegister, 1));
+                Assert.True(device.WriteHoldingRegisters(BannerWirelessDevice.DXMSlaveID, null, DX80MultiHopRadio.ISMRadioIDRegister, new List<ushort> { 33 }));
+                Assert.Equal(DX80MultiHopRadio.RadioRole.MultiHopMaster, device.DX80Multihop_GetRole(33, null, null));
+            }
+        }
+
+        [Fact]
         public void ReadsAndSendsAWholeRadioConfiguration()
         {
             using (StandInLine line = new StandInLine(Comms.ConnectionType.TCP))
