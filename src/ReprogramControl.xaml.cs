@@ -415,11 +415,11 @@ namespace MultihopConfigurationTool
 					string fileName = HexFileFromDeviceName;
 					try
 					{
-						// The firmware file is built with the EEPROM size and EEPROM address
-						// limits, just as for EEPROM.
+						// The firmware file is built over the application memory's address
+						// window.
 						IH16.BuildIntelHexStream(ref fileName,
-							Convert.ToUInt32(CurrentBootLoader.MinEEPAddress),
-							Convert.ToUInt32(CurrentBootLoader.MaxEEPAddress));
+							Convert.ToUInt32(CurrentBootLoader.MinAppAddress),
+							Convert.ToUInt32(CurrentBootLoader.MaxAppAddress));
 					}
 					catch (Exception ex)
 					{
@@ -495,8 +495,8 @@ namespace MultihopConfigurationTool
 					string theFile = HexFileFromDiskName;
 					IH16.ParseIntelHexStream(ref theFile,
 					CurrentBootLoader.Blocksize,
-						Convert.ToUInt32(CurrentBootLoader.MinEEPAddress),
-						Convert.ToUInt32(CurrentBootLoader.MaxEEPAddress));
+						Convert.ToUInt32(CurrentBootLoader.MinAppAddress),
+						Convert.ToUInt32(CurrentBootLoader.MaxAppAddress));
 
 					if (IH16.ClassException == null)
 					{

@@ -71,13 +71,14 @@ namespace Banner.BootLoaderLibrary
         }
 
         /// <summary>
-        /// The whole application memory or EEPROM, or null when a block could not be read.
+        /// The application memory or EEPROM from the block at start to its end, or null when a
+        /// block could not be read.
         /// </summary>
-        public List<byte> ReadMemory(BootLoaderInformation info, bool eeprom)
+        public List<byte> ReadMemory(BootLoaderInformation info, bool eeprom, int start = 0)
         {
             List<byte> image = new List<byte>();
             int size = eeprom ? info.EEPSize : info.AppSize;
-            for (int address = 0; address < size; address += info.Blocksize)
+            for (int address = start; address < size; address += info.Blocksize)
             {
                 ExtendedBannerBus read = Frame(eeprom ? ExtendedBannerBus.Command.ReadAuxNVM : ExtendedBannerBus.Command.ReadAppMem,
                     ExtendedBannerBus.BootAddress, new List<byte> { (byte)address, (byte)(address >> 8) }, true);

@@ -9,6 +9,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Banner.BootLoaderLibrary;
+using Bootloader;
 
 namespace MultihopConfigurationTool.ViewModels
 {
@@ -793,6 +795,17 @@ namespace MultihopConfigurationTool.ViewModels
             GetISMRadioIDCommand = new DXMISMCommand(() => ISMRadioID(false));
             SetISMRadioIDCommand = new DXMISMCommand(() => ISMRadioID(true));
 
+            _bootLoader = new BootLoader(_mainDevice);
+            _currentBootLoader = new BootLoaderInformation();
+            _currentDeviceVersions = new HexAndEEPVersions() { DeviceHexPNAndVersion = "", DeviceEEPROMPNAndVersion = "" };
+            ReprogramControl.ReadSignature = ReadSignature;
+            ReprogramControl.ReadEntireHexFromDevice = autoBoot => ReadDeviceMemory(autoBoot, false);
+            ReprogramControl.ReadEntireEEPROMFromDevice = autoBoot => ReadDeviceMemory(autoBoot, true);
+            ReprogramControl.GetHexNumberAndVersionFromFile = file => Task.Run(() => BootLoader.PartNumberAndVersion(BootLoader.ReadImageFile(file, CurrentBootLoader, false)));
+            ReprogramControl.GetEEPROMNumberAndVersionFromFile = file => Task.Run(() => BootLoader.PartNumberAndVersion(BootLoader.ReadImageFile(file, CurrentBootLoader, true)));
+            ReprogramControl.WriteHexToDevice = (image, autoBoot, verify) => WriteDeviceMemory(image, autoBoot, verify, false);
+            ReprogramControl.WriteEEPROMToDevice = (image, autoBoot, verify) => WriteDeviceMemory(image, autoBoot, verify, true);
+
             ConnectionInit();
             ConfigurationInit();
         }
@@ -1195,6 +1208,79 @@ namespace MultihopConfigurationTool.ViewModels
             }
         }
         #endregion DXM ISM radio
+
+        #region Reprogramming
+        private BootLoader _bootLoader;
+        private BootLoaderInformation _currentBootLoader;
+        private HexAndEEPVersions _currentDeviceVersions;
+
+        /// <summary>
+        /// What the boot program told of the device; a part number of 0 until it answered.
+        /// </summary>
+        public BootLoaderInformation CurrentBootLoader
+        {
+            get { return _currentBootLoader; }
+            set { _currentBootLoader = value; NotifyPropertyChanged(nameof(CurrentBootLoader)); }
+        }
+
+        public HexAndEEPVersions CurrentDeviceVersions
+        {
+            get { return _currentDeviceVersions; }
+            set { _currentDeviceVersions = value; NotifyPropertyChanged(nameof(CurrentDeviceVersions)); }
+        }
+
+        /// <summary>
+        /// Enters the boot program, runs the job on the device and leaves the boot program again,
+        /// holding the comms; the device's information and versions follow what it answered.
+        /// </summary>
+        private async Task<T> InBootProgram<T>(string action, bool autoBoot, Func<BootLoaderInformation, T> job, Func<T, bool> succeeded)
+        {
+            T result = default(T);
+            if (LockComms(action, false, 3))
+            {
+                _AppWideTokenSource = new CancellationTokenSource();
+                _mainDevice.StopToken = _AppWideTokenSource.Token;
+                BootLoaderInformation info = await Task.Run(() => _bootLoader.EnterBootProgram(autoBoot));
+                IntProgressBarUpdater(1);
+                if (info != null)
+                {
+                    result = await Task.Run(() => job(info));
+                    IntProgressBarUpdater(1);
+                    await Task.Run(() => _bootLoader.ExitBootProgram());
+                }
+                CurrentBootLoader = info ?? new BootLoaderInformation();
+                bool success = info != null && succeeded(result);
+                UnlockComms(string.Format("{0}: {1}", action, info == null ? "no boot program answered" : success ? "done" : "failed"),
+                    success ? DisplayStatus.Success : DisplayStatus.Error);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Reads the device's part number and the versions its firmware and EEPROM carry.
+        /// </summary>
+        private Task ReadSignature(bool autoBoot)
+        {
+            return InBootProgram("Read part number", autoBoot, info => CurrentDeviceVersions = new HexAndEEPVersions()
+            {
+                DeviceHexPNAndVersion = BootLoader.PartNumberAndVersion(_bootLoader.ReadMemory(info, false, info.AppSize - info.Blocksize)),
+                DeviceEEPROMPNAndVersion = BootLoader.PartNumberAndVersion(_bootLoader.ReadMemory(info, true, info.EEPSize - info.Blocksize)),
+            }, versions => true);
+        }
+
+        private Task<List<byte>> ReadDeviceMemory(bool autoBoot, bool eeprom)
+        {
+            return InBootProgram(eeprom ? "Read EEPROM" : "Read firmware", autoBoot, info => _bootLoader.ReadMemory(info, eeprom), image => image != null);
+        }
+
+        /// <summary>
+        /// Writes an image; with verifyPartNumber an image made for another part is refused.
+        /// </summary>
+        private Task WriteDeviceMemory(List<byte> image, bool autoBoot, bool verifyPartNumber, bool eeprom)
+        {
+            return InBootProgram(eeprom ? "Write EEPROM" : "Write firmware", autoBoot, info => _bootLoader.WriteMemory(info, eeprom, image, verifyPartNumber), written => written);
+        }
+        #endregion Reprogramming
 
         #region Notification and errors
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;

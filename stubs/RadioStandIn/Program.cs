@@ -17,6 +17,10 @@ namespace RadioStandIn
                 {
                     Console.WriteLine("Listening on 127.0.0.1:" + standIn.ListenTcp(int.Parse(args[i + 1])));
                 }
+                else if (args[i] == "--corrupt-boot-reply")
+                {
+                    standIn.Boot.CorruptReply = int.Parse(args[i + 1]);
+                }
                 else if (args[i] == "--serial")
                 {
                     standIn.ListenSerial(args[i + 1]);
@@ -25,7 +29,7 @@ namespace RadioStandIn
             }
             if (args.Length == 0)
             {
-                Console.WriteLine("Usage: RadioStandIn [--tcp PORT] [--serial DEVICE] [--dxm]");
+                Console.WriteLine("Usage: RadioStandIn [--tcp PORT] [--serial DEVICE] [--dxm] [--corrupt-boot-reply N]");
                 return 1;
             }
             Thread.Sleep(Timeout.Infinite);

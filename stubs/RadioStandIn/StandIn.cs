@@ -1,6 +1,7 @@
-// The stand-in's network and its lines: Modbus TCP on 127.0.0.1 and Modbus RTU on a serial port,
-// with the addressing rules of README (slave ID 250 routes by device address; with a DXM in front
-// each frame starts with the DXM port, and the DXM itself answers at slave ID 199).
+// The stand-in's network and its lines: Modbus TCP on 127.0.0.1 and, on a serial port, Modbus RTU
+// and the boot program's frames, following the addressing rules of README (slave ID 250 routes by
+// device address; with a DXM in front each frame starts with the DXM port, and the DXM itself
+// answers at slave ID 199).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,6 +36,10 @@ namespace RadioStandIn
         }
 
         public List<Radio> Radios { get; private set; }
+        /// <summary>
+        /// The boot program of the device on the serial line.
+        /// </summary>
+        public BootProgram Boot { get; } = new BootProgram();
 
         #region Modbus
         /// <summary>
@@ -228,7 +233,7 @@ namespace RadioStandIn
                             frame.AddRange(buffer.Take(port.Read(buffer, 0, buffer.Length)));
                             lastByte = DateTime.UtcNow;
                         }
-                        else if (frame.Count > 0 && (DateTime.UtcNow - lastByte).TotalMilliseconds > 5)
+                        else if (frame.Count > 0 && (frame.Count == FrameLength(frame) || (DateTime.UtcNow - lastByte).TotalMilliseconds > 5))
                         {
                             byte[] reply = AnswerSerial(frame.ToArray());
                             frame.Clear();
@@ -250,8 +255,45 @@ namespace RadioStandIn
             }) { IsBackground = true }.Start();
         }
 
+        /// <summary>
+        /// The length of the boot-loader frame or Modbus request the bytes begin, or 0 while it
+        /// cannot be told; a frame whose end cannot be told ends when the line falls quiet.
+        /// </summary>
+        private int FrameLength(List<byte> frame)
+        {
+            if (frame[0] == 0xF4 && !_dxm)
+            {
+                return frame.Count >= 5 ? 7 + (frame[3] | (frame[4] << 8)) : 0;
+            }
+            int header = _dxm ? 2 : 1;
+            if (frame.Count > header && frame[header - 1] == RouteSlaveID)
+            {
+                header++;
+            }
+            if (frame.Count > header && frame[header] == 3)
+            {
+                return header + 7;
+            }
+            if (frame.Count > header + 5 && frame[header] == 16)
+            {
+                return header + 8 + frame[header + 5];
+            }
+            return 0;
+        }
+
         private byte[] AnswerSerial(byte[] frame)
         {
+            lock (_lock)
+            {
+                if (!_dxm && BootProgram.IsFrame(frame))
+                {
+                    return Boot.Answer(frame);
+                }
+                if (Boot.Running)
+                {
+                    return null;
+                }
+            }
             if (frame.Length < 4 || !Crc(frame.Take(frame.Length - 2)).SequenceEqual(frame.Skip(frame.Length - 2)))
             {
                 return null;

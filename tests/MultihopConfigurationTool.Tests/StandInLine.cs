@@ -26,7 +26,7 @@ namespace MultihopConfigurationTool.Tests
                 Connection = connection,
                 TimeOut = 400,
                 Retries = 1,
-                LineSilence = 5,
+                LineSilence = 10,
                 DXMRemotePortFlag = 256 * 5,
                 Connected = true,
             };
