@@ -431,8 +431,8 @@ namespace MultihopConfigurationTool
                 _BaseOffset[OutputOffset.FlashOutputEnable] = (ushort)(value ? 1 : 0);
                 if (!value)
                 {
-                    if (FlashIndex!=0)
-                        FlashIndex = 0;
+                    if (FlashIndex!=1)
+                        FlashIndex = 1;
                 }
 
                 OnPropertyChanged();
