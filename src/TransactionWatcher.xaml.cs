@@ -59,6 +59,8 @@ namespace MultihopConfigurationTool
 		public TransactionWatcher() : base()
 		{
 			InitializeComponent();
+			// The log is handed in after construction, so the list takes it, trimmed, once shown.
+			Loaded += (sender, e) => lbTransactions.ItemsSource = TransactionBuffer;
 			TransactionBuffer = new AsyncObservableCollection<string>();
 			MaxEntries = 6000;
 		}

@@ -1062,7 +1062,7 @@ namespace MultihopConfigurationTool.ViewModels
 
         /// <summary>
         /// Opens the connect dialog with the Connect tab's settings; after a connection the tab
-        /// shows the settings that were saved for it.
+        /// shows the settings it uses.
         /// </summary>
         private void Connect()
         {
@@ -1092,7 +1092,14 @@ namespace MultihopConfigurationTool.ViewModels
             window.ShowDialog();
             if (Connected)
             {
-                LoadLastCommsSettings();
+                ConnectType = _mainDevice.Connection;
+                CommPort = _mainDevice.CommPort;
+                BaudRate = _mainDevice.BaudRate;
+                Parity = _mainDevice.Parity;
+                DeviceIPAddress = _mainDevice.DeviceIP;
+                TCPPort = _mainDevice.TCPPort;
+                LineSilence = _mainDevice.LineSilence;
+                Retries = _mainDevice.Retries;
             }
         }
 
@@ -1259,26 +1266,51 @@ namespace MultihopConfigurationTool.ViewModels
         /// <summary>
         /// Reads the device's part number and the versions its firmware and EEPROM carry.
         /// </summary>
-        private Task ReadSignature(bool autoBoot)
+        private async Task ReadSignature(bool autoBoot)
         {
-            return InBootProgram("Read part number", autoBoot, info => CurrentDeviceVersions = new HexAndEEPVersions()
+            HexAndEEPVersions versions = await InBootProgram("Read part number", autoBoot, info => new HexAndEEPVersions()
             {
                 DeviceHexPNAndVersion = BootLoader.PartNumberAndVersion(_bootLoader.ReadMemory(info, false, info.AppSize - info.Blocksize)),
                 DeviceEEPROMPNAndVersion = BootLoader.PartNumberAndVersion(_bootLoader.ReadMemory(info, true, info.EEPSize - info.Blocksize)),
-            }, versions => true);
+            }, read => true);
+            CurrentDeviceVersions = versions ?? new HexAndEEPVersions() { DeviceHexPNAndVersion = "", DeviceEEPROMPNAndVersion = "" };
         }
 
-        private Task<List<byte>> ReadDeviceMemory(bool autoBoot, bool eeprom)
+        private async Task<List<byte>> ReadDeviceMemory(bool autoBoot, bool eeprom)
         {
-            return InBootProgram(eeprom ? "Read EEPROM" : "Read firmware", autoBoot, info => _bootLoader.ReadMemory(info, eeprom), image => image != null);
+            List<byte> image = await InBootProgram(eeprom ? "Read EEPROM" : "Read firmware", autoBoot, info => _bootLoader.ReadMemory(info, eeprom), read => read != null);
+            ShowDeviceVersion(image, eeprom);
+            return image;
         }
 
         /// <summary>
         /// Writes an image; with verifyPartNumber an image made for another part is refused.
         /// </summary>
-        private Task WriteDeviceMemory(List<byte> image, bool autoBoot, bool verifyPartNumber, bool eeprom)
+        private async Task WriteDeviceMemory(List<byte> image, bool autoBoot, bool verifyPartNumber, bool eeprom)
         {
-            return InBootProgram(eeprom ? "Write EEPROM" : "Write firmware", autoBoot, info => _bootLoader.WriteMemory(info, eeprom, image, verifyPartNumber), written => written);
+            if (await InBootProgram(eeprom ? "Write EEPROM" : "Write firmware", autoBoot, info => _bootLoader.WriteMemory(info, eeprom, image, verifyPartNumber), written => written))
+            {
+                ShowDeviceVersion(image, eeprom);
+            }
+        }
+
+        /// <summary>
+        /// Shows the version of the image now known to be on the device.
+        /// </summary>
+        private void ShowDeviceVersion(List<byte> image, bool eeprom)
+        {
+            if (image == null)
+            {
+                return;
+            }
+            if (eeprom)
+            {
+                CurrentDeviceVersions.DeviceEEPROMPNAndVersion = BootLoader.PartNumberAndVersion(image);
+            }
+            else
+            {
+                CurrentDeviceVersions.DeviceHexPNAndVersion = BootLoader.PartNumberAndVersion(image);
+            }
         }
         #endregion Reprogramming
 
