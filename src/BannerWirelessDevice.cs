@@ -81,7 +81,10 @@ namespace MultihopConfigurationTool
         /// </summary>
         public bool EchoCancellation { get; set; }
 
-        private bool IsDXM
+        /// <summary>
+        /// True on the connection types that reach the radio through a DXM.
+        /// </summary>
+        public bool IsDXM
         {
             get { return Connection == Comms.ConnectionType.DXMSerial || Connection == Comms.ConnectionType.DXMTCP || Connection == Comms.ConnectionType.DXMTCP_VPN; }
         }

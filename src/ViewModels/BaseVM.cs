@@ -813,8 +813,9 @@ namespace MultihopConfigurationTool.ViewModels
 
         #region Comms lock and status
         /// <summary>
-        /// Takes the comms for one operation of the given number of progress steps. Only a
-        /// connection attempt may take them while not connected.
+        /// Takes the comms for one operation of the given number of progress steps, with a stop
+        /// token of its own for the cancel action. Only a connection attempt may take them while
+        /// not connected.
         /// </summary>
         private bool LockComms(string action, bool connecting = false, int progressSteps = 4)
         {
@@ -826,6 +827,8 @@ namespace MultihopConfigurationTool.ViewModels
                 }
                 _usingComms = true;
             }
+            _AppWideTokenSource = new CancellationTokenSource();
+            _mainDevice.StopToken = _AppWideTokenSource.Token;
             UsingTheComms = true;
             AsyncCommand.CommsAvailable = false;
             MainProgBarMax = progressSteps;
@@ -1145,8 +1148,6 @@ namespace MultihopConfigurationTool.ViewModels
             List<ushort> values = null;
             if (LockComms("", false, 1))
             {
-                _AppWideTokenSource = new CancellationTokenSource();
-                _mainDevice.StopToken = _AppWideTokenSource.Token;
                 values = isMHAddress ? _mainDevice.ReadHoldingRegisters(250, slaveID, start, count, timeOut * 1000)
                                      : _mainDevice.ReadHoldingRegisters(slaveID, null, start, count, timeOut * 1000);
                 UnlockComms(string.Format("{0} reading {1} registers from {2}", values != null ? "Success" : "Failed", count, start),
@@ -1164,8 +1165,6 @@ namespace MultihopConfigurationTool.ViewModels
             List<ushort> toWrite = values.TakeWhile(x => x.HasValue).Select(x => x.Value).ToList();
             if (toWrite.Count > 0 && LockComms("", false, 1))
             {
-                _AppWideTokenSource = new CancellationTokenSource();
-                _mainDevice.StopToken = _AppWideTokenSource.Token;
                 success = isMHAddress ? _mainDevice.WriteHoldingRegisters(250, slaveID, start, toWrite, timeOut * 1000)
                                       : _mainDevice.WriteHoldingRegisters(slaveID, null, start, toWrite, timeOut * 1000);
                 UnlockComms(string.Format("{0} writing {1} registers from {2}", success ? "Success" : "Failed", toWrite.Count, start),
@@ -1204,8 +1203,6 @@ namespace MultihopConfigurationTool.ViewModels
         {
             if (LockComms(write ? "Set ISM radio ID" : "Get ISM radio ID", false, 2))
             {
-                _AppWideTokenSource = new CancellationTokenSource();
-                _mainDevice.StopToken = _AppWideTokenSource.Token;
                 ushort newID = (ushort)NewISMRadioID;
                 bool success = !write || await Task.Run(() => _mainDevice.WriteHoldingRegisters(BannerWirelessDevice.DXMSlaveID, null, DX80MultiHopRadio.ISMRadioIDRegister, new List<ushort> { newID }));
                 IntProgressBarUpdater(1);
@@ -1245,8 +1242,6 @@ namespace MultihopConfigurationTool.ViewModels
             T result = default(T);
             if (LockComms(action, false, 3))
             {
-                _AppWideTokenSource = new CancellationTokenSource();
-                _mainDevice.StopToken = _AppWideTokenSource.Token;
                 BootLoaderInformation info = await Task.Run(() => _bootLoader.EnterBootProgram(autoBoot));
                 IntProgressBarUpdater(1);
                 if (info != null)
@@ -1340,7 +1335,7 @@ namespace MultihopConfigurationTool.ViewModels
                 AsyncCommand.Connected = Connected;
                 AsyncCommand.CommsAvailable = !_usingComms;
                 AsyncCommandOverSerial.SerialConnection = IsConnectedOnLocalSerial;
-                DXMISMCommand.IsConnectedOnDXM = Connected && IsDXMDevice;
+                DXMISMCommand.IsConnectedOnDXM = Connected && _mainDevice.IsDXM;
                 PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(StatusIndicatorColor)));
                 PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(ConnectionStatus)));
                 PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(IsConnectedOnLocalSerial)));
@@ -1349,10 +1344,6 @@ namespace MultihopConfigurationTool.ViewModels
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
 
-        private bool IsDXMDevice
-        {
-            get { return _mainDevice.Connection == Comms.ConnectionType.DXMSerial || _mainDevice.Connection == Comms.ConnectionType.DXMTCP || _mainDevice.Connection == Comms.ConnectionType.DXMTCP_VPN; }
-        }
         #endregion Notification and errors
 
         #region Misc

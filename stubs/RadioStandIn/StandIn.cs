@@ -156,7 +156,7 @@ namespace RadioStandIn
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
-            _lines.Add(new Disposer(listener.Stop));
+            _lines.Add(listener);
             new Thread(() =>
             {
                 while (!_stopped)
@@ -308,21 +308,6 @@ namespace RadioStandIn
             lock (_lines)
             {
                 _lines.ForEach(x => x.Dispose());
-            }
-        }
-
-        private class Disposer : IDisposable
-        {
-            private readonly Action _dispose;
-
-            public Disposer(Action dispose)
-            {
-                _dispose = dispose;
-            }
-
-            public void Dispose()
-            {
-                _dispose();
             }
         }
         #endregion
