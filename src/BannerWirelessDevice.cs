@@ -141,13 +141,13 @@ namespace MultihopConfigurationTool
         }
 
         /// <summary>
-        /// Writes a counter preset to its two registers from start; a universal counter takes it
-        /// only when the register after them is then set to 1.
+        /// Writes a counter preset to its two registers from start; with load, the register after
+        /// them is then set to 1, which makes the counter take it.
         /// </summary>
-        public bool DX80Multihop_SendPresetCounterValue(int slaveID, ushort start, ushort presetHigh, ushort presetLow, int? deviceAddress, bool isUniversal)
+        public bool DX80Multihop_SendPresetCounterValue(int slaveID, ushort start, ushort presetHigh, ushort presetLow, int? deviceAddress, bool load)
         {
             bool success = WriteHoldingRegisters(slaveID, deviceAddress, start, new List<ushort> { presetHigh, presetLow });
-            if (success && isUniversal)
+            if (success && load)
             {
                 success = WriteHoldingRegisters(slaveID, deviceAddress, (ushort)(start + 2), new List<ushort> { 1 });
             }
@@ -281,7 +281,7 @@ namespace MultihopConfigurationTool
                 }
 
                 List<byte> reply = Transact(frame, timeOut ?? TimeOut, received => ModbusFrameLength(received, header.Count));
-                if (reply == null)
+                if (reply == null || reply.Count == 0)
                 {
                     continue;
                 }

@@ -196,7 +196,6 @@ namespace MultihopConfigurationTool
 
         public DX80MultiHopRadio()
         {
-            RemapTable = new List<RemapRegister>();
             RadioType = MHRadioType.DXM150x2.ToString();
         }
         #endregion
@@ -296,7 +295,7 @@ namespace MultihopConfigurationTool
                 }
             }
 
-            RemapTable.Clear();
+            RemapTable = new List<RemapRegister>();
             for (int i = 0; i < NumberOfRemapSlots; i++)
             {
                 RemapTable.Add(new RemapRegister(index: FirstRemapSlot + i) { Register = i + 1 });

@@ -34,12 +34,11 @@ namespace MultihopConfigurationTool
         public const ushort SwitchPowerStart = 3000;
         public const ushort SwitchPowerRegistersPerInput = 20;
         /// <summary>
-        /// Offsets in the input's block: the discrete counter takes its preset on the write of its
-        /// two words; the universal counter takes it when the register after its two words is set
-        /// to 1.
+        /// Offsets in the input's block: each counter takes its preset (two words) when the register
+        /// after them is set to 1.
         /// </summary>
         public const ushort DiscretePresetOffset = 40;
-        public const ushort UniversalPresetOffset = 42;
+        public const ushort UniversalPresetOffset = 43;
         #endregion
 
         #region Member data / constructor

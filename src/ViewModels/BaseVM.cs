@@ -271,7 +271,7 @@ namespace MultihopConfigurationTool.ViewModels
                 message = "Unable to ID device";
                 DisplayStatus status = DisplayStatus.Error;
                 
-                if (reply.Item1 && !_AppWideTokenSource.IsCancellationRequested)
+                if (reply.Item1 && !reply.Item4 && !_AppWideTokenSource.IsCancellationRequested)
                 {
                     Dictionary<ushort, ushort> configData = ConfigurationRadio.GetRemapRegistersConfiguration();
                     IntProgressBarUpdater(1);
@@ -827,6 +827,11 @@ namespace MultihopConfigurationTool.ViewModels
                 }
                 _usingComms = true;
             }
+            _dispatcher.BeginInvoke(new Action(() =>
+            {
+                _statusTextUpdateTimer.Stop();
+                _progBarUpdateTimer.Stop();
+            }));
             _AppWideTokenSource = new CancellationTokenSource();
             _mainDevice.StopToken = _AppWideTokenSource.Token;
             UsingTheComms = true;

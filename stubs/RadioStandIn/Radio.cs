@@ -1,4 +1,4 @@
-// One radio of the stand-in's network: its addresses, role, model and holding registers, kept as
+// Stands in for one radio's registers: its addresses, role, model and holding registers, kept as
 // README's register table lists them (the stand-in's own copy of that table).
 using System.Collections.Generic;
 
@@ -109,18 +109,12 @@ namespace RadioStandIn
             {
                 ushort block = (ushort)(1000 + (register - 1000) / 50 * 50);
                 int offset = register - block;
-                if (offset == 40 || offset == 41)
+                if ((offset == 42 || offset == 45) && value == 1)
                 {
-                    // the discrete counter takes its preset when it is written
-                    _registers[(ushort)(block + 46)] = _registers[(ushort)(block + 40)];
-                    _registers[(ushort)(block + 47)] = _registers[(ushort)(block + 41)];
-                }
-                else if (offset == 44 && value == 1)
-                {
-                    // the universal counter takes its preset on the load command
-                    _registers[(ushort)(block + 46)] = _registers[(ushort)(block + 42)];
-                    _registers[(ushort)(block + 47)] = _registers[(ushort)(block + 43)];
-                    _registers[(ushort)(block + 44)] = 0;
+                    // the discrete (40, 41) or universal (43, 44) counter takes its preset on its load command
+                    _registers[(ushort)(block + 46)] = _registers[(ushort)(register - 2)];
+                    _registers[(ushort)(block + 47)] = _registers[(ushort)(register - 1)];
+                    _registers[register] = 0;
                 }
             }
         }

@@ -1,7 +1,7 @@
-// The stand-in's network and its lines: Modbus TCP on 127.0.0.1 and, on a serial port, Modbus RTU
-// and the boot program's frames, following the addressing rules of README (slave ID 250 routes by
-// device address; with a DXM in front each frame starts with the DXM port, and the DXM itself
-// answers at slave ID 199).
+// Stands in for the radio network and, with --dxm, a DXM in front of it: Modbus TCP on 127.0.0.1
+// and, on a serial port, Modbus RTU and (without a DXM) the boot program's frames, following the
+// addressing rules of README (slave ID 250 routes by device address; with a DXM in front each frame
+// starts with the DXM port, and the DXM itself answers at slave ID 199).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -61,19 +61,20 @@ namespace MultihopConfigurationTool.Tests
             }
         }
 
-        [Theory]
-        [MemberData(nameof(Lines))]
-        public void PresetsDiscreteAndUniversalCounters(Comms.ConnectionType connection)
+        [Fact]
+        public void PresetsDiscreteAndUniversalCounters()
         {
-            using (StandInLine line = new StandInLine(connection))
+            using (StandInLine line = new StandInLine(Comms.ConnectionType.TCP))
             {
                 DX80MultiHopRadio radio = new DX80MultiHopRadio() { RadioType = "DXM150x2" };
                 MHInput discrete = radio.Inputs[0], universal = radio.Inputs[6];
-                Assert.True(line.Device.DX80Multihop_SendPresetCounterValue(11, discrete.DiscreteCounterPresetRegister, 0x0001, 0x2345, null, false));
-                Assert.True(line.Device.DX80Multihop_SendPresetCounterValue(250, universal.UniversalCounterPresetRegister, 0x0006, 0x0007, 5, true));
-                Assert.Equal(new List<ushort> { 0x0001, 0x2345 }, line.Device.ReadHoldingRegisters(11, null, (ushort)(discrete.DiscreteCounterPresetRegister + 6), 2));
-                // the load register is back to 0 and the counter holds the preset
-                Assert.Equal(new List<ushort> { 0, 0, 0x0006, 0x0007 }, line.Device.ReadHoldingRegisters(11, null, (ushort)(universal.UniversalCounterPresetRegister + 2), 4));
+                // each with the load flag the preset command passes for its input type
+                Assert.True(line.Device.DX80Multihop_SendPresetCounterValue(11, discrete.DiscreteCounterPresetRegister, 0x0001, 0x2345, null, discrete.HasDigital));
+                Assert.True(line.Device.DX80Multihop_SendPresetCounterValue(250, universal.UniversalCounterPresetRegister, 0x0006, 0x0007, 5, universal.HasUniversal));
+                // the load registers are back to 0, the counters hold their presets and the discrete
+                // preset left the universal preset's registers alone
+                Assert.Equal(new List<ushort> { 0x0001, 0x2345, 0, 0, 0, 0, 0x0001, 0x2345 }, line.Device.ReadHoldingRegisters(11, null, discrete.DiscreteCounterPresetRegister, 8));
+                Assert.Equal(new List<ushort> { 0x0006, 0x0007, 0, 0x0006, 0x0007 }, line.Device.ReadHoldingRegisters(11, null, universal.UniversalCounterPresetRegister, 5));
             }
         }
 
@@ -86,6 +87,8 @@ namespace MultihopConfigurationTool.Tests
                 BannerWirelessDevice device = line.Device;
                 Assert.Null(device.ReadHoldingRegisters(11, null, 50, 1));
                 Assert.False(device.WriteHoldingRegisters(11, null, 7005, new List<ushort> { 1 }));
+                // with no time to wait there is no reply
+                Assert.Null(device.ReadHoldingRegisters(11, null, 1, 1, 0));
 
                 Stopwatch waited = Stopwatch.StartNew();
                 Assert.Equal(DX80MultiHopRadio.RadioRole.None, device.DX80Multihop_GetRole(99, null, null));

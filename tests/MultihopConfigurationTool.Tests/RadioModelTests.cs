@@ -52,7 +52,10 @@ namespace MultihopConfigurationTool.Tests
         {
             DX80MultiHopRadio radio = Radio("DXM150x2");
             radio.SetConfigurationData(EveryRegister());
+            List<DX80MultiHopRadio.RemapRegister> shownInTheGrid = radio.RemapTable;
             radio.RadioType = "DXM100x1";
+            // The Network tab's grid keeps showing the list it holds unless it is handed a new one.
+            Assert.NotSame(shownInTheGrid, radio.RemapTable);
             Assert.Equal(new[] { MHInput.InputType.Universal, MHInput.InputType.Universal, MHInput.InputType.Discrete, MHInput.InputType.Discrete },
                 radio.Inputs.Select(x => x.InType));
             Assert.Equal(new[] { MHOutput.OutputType.SwitchPower1, MHOutput.OutputType.DiscreteOut1, MHOutput.OutputType.DiscreteOut2 },
