@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -13,14 +12,6 @@ namespace MultihopConfigurationTool
     public class AsyncObservableCollection<T> : ObservableCollection<T>
     {
         private readonly SynchronizationContext _context = SynchronizationContext.Current;
-
-        public AsyncObservableCollection()
-        {
-        }
-
-        public AsyncObservableCollection(IEnumerable<T> items) : base(items)
-        {
-        }
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {

@@ -6,7 +6,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 
 namespace MultihopConfigurationTool
@@ -111,18 +110,15 @@ namespace MultihopConfigurationTool
 
         /// <summary>
         /// Pings the radio at device address masterPingAddress; when it is the network's master,
-        /// gives its slave ID and device address. Retries and timeOut, when given, stand for this
-        /// ping in place of the settings.
+        /// gives its slave ID and device address. TimeOut, when given, stands for this ping in place
+        /// of the setting.
         /// </summary>
         public bool DX80Multihop_GetMasterAddress(out int slaveID, out int deviceAddress, int? retries, int masterPingAddress, int? timeOut)
         {
             slaveID = 0;
             deviceAddress = 0;
-            int savedRetries = Retries;
-            Retries = retries ?? Retries;
             List<ushort> values = ReadHoldingRegisters(MultihopRouteSlaveID, masterPingAddress, DX80MultiHopRadio.RoleRegister,
                 (ushort)(DX80MultiHopRadio.SlaveIDRegister - DX80MultiHopRadio.RoleRegister + 1), timeOut);
-            Retries = savedRetries;
             if (values == null || values[0] != (ushort)DX80MultiHopRadio.RadioRole.MultiHopMaster)
             {
                 return false;
@@ -370,27 +366,14 @@ namespace MultihopConfigurationTool
         /// </summary>
         public bool SynchronousExchange(ISynchronousComms message)
         {
-            bool binary = message.MessageFormat == Comms.PacketFormat.Binary;
             for (int attempt = 0; attempt <= Retries && !StopToken.IsCancellationRequested; attempt++)
             {
-                List<byte> frame = binary ? new List<byte>(message.TXMessageBin) : Encoding.ASCII.GetBytes(message.TXMessage).ToList();
+                List<byte> frame = new List<byte>(message.TXMessageBin);
                 if (!message.ExpectsResponse)
                 {
-                    bool sent = Transact(frame, 0, null) != null;
-                    message.TXStatus = sent ? Comms.Errors.None : Comms.Errors.PortError;
-                    return sent;
+                    return Transact(frame, 0, null) != null;
                 }
-                List<byte> reply = Transact(frame, TimeOut, null);
-                message.TXStatus = Comms.Errors.None;
-                message.RXStatus = reply == null || reply.Count == 0 ? (StopToken.IsCancellationRequested ? Comms.Errors.Cancelled : Comms.Errors.Timeout) : Comms.Errors.None;
-                if (binary)
-                {
-                    message.RXMessageBin = reply ?? new List<byte>();
-                }
-                else
-                {
-                    message.RXMessage = Encoding.ASCII.GetString((reply ?? new List<byte>()).ToArray());
-                }
+                message.RXMessageBin = Transact(frame, TimeOut, null) ?? new List<byte>();
                 Comms.ConnectionAction action = message.ProcessRX();
                 if (action == Comms.ConnectionAction.Proceed)
                 {

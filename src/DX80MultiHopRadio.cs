@@ -57,8 +57,6 @@ namespace MultihopConfigurationTool
         public const ushort FirstRemapSlot = 101;
         public const int NumberOfRemapSlots = 16;
         public const ushort ModelRegister = 7000;
-        public const ushort PartNumberHighRegister = 7001;
-        public const ushort PartNumberLowRegister = 7002;
         public const ushort RoleRegister = 7010;
         public const ushort DeviceAddressRegister = 7011;
         public const ushort SlaveIDRegister = 7013;
@@ -75,7 +73,6 @@ namespace MultihopConfigurationTool
         {
             public int PartNumber;
             public MHInput.InputType[] Inputs;
-            public MHInput.AnalogTemp[] Temperatures;
             public MHOutput.OutputType[] Outputs;
             public int FlashPatterns;
         }
@@ -87,7 +84,6 @@ namespace MultihopConfigurationTool
                 {
                     PartNumber = 100001,
                     Inputs = new[] { MHInput.InputType.Universal, MHInput.InputType.Universal, MHInput.InputType.Discrete, MHInput.InputType.Discrete },
-                    Temperatures = new[] { MHInput.AnalogTemp.Celsius, MHInput.AnalogTemp.None, MHInput.AnalogTemp.None, MHInput.AnalogTemp.None },
                     Outputs = new[] { MHOutput.OutputType.SwitchPower1, MHOutput.OutputType.DiscreteOut1, MHOutput.OutputType.DiscreteOut2 },
                     FlashPatterns = 4,
                 }
@@ -98,8 +94,6 @@ namespace MultihopConfigurationTool
                     PartNumber = 150002,
                     Inputs = new[] { MHInput.InputType.Discrete, MHInput.InputType.Discrete, MHInput.InputType.Discrete, MHInput.InputType.Discrete,
                                      MHInput.InputType.Analog, MHInput.InputType.Analog, MHInput.InputType.Universal, MHInput.InputType.Universal },
-                    Temperatures = new[] { MHInput.AnalogTemp.None, MHInput.AnalogTemp.None, MHInput.AnalogTemp.None, MHInput.AnalogTemp.None,
-                                           MHInput.AnalogTemp.None, MHInput.AnalogTemp.Fahrenheit, MHInput.AnalogTemp.None, MHInput.AnalogTemp.None },
                     Outputs = new[] { MHOutput.OutputType.DiscreteOut1, MHOutput.OutputType.DiscreteOut2, MHOutput.OutputType.DiscreteOut3, MHOutput.OutputType.DiscreteOut4,
                                       MHOutput.OutputType.SwitchPower2, MHOutput.OutputType.HBridge1, MHOutput.OutputType.AnalogOut1, MHOutput.OutputType.DACOut2,
                                       MHOutput.OutputType.Relay5 },
@@ -283,7 +277,7 @@ namespace MultihopConfigurationTool
             {
                 for (int i = 0; i < model.Inputs.Length; i++)
                 {
-                    Inputs.Add(new MHInput() { IONumber = i, InType = model.Inputs[i], Temperature = model.Temperatures[i] });
+                    Inputs.Add(new MHInput() { IONumber = i, InType = model.Inputs[i] });
                 }
                 for (int i = 0; i < model.Outputs.Length; i++)
                 {

@@ -43,7 +43,6 @@ namespace MultihopConfigurationTool
 
         #region Member data / constructor
         private InputType _inType;
-        private AnalogTemp _temperature;
         private bool _isEnabled;
         private bool _presetControlEnabled;
         private bool _sendUniversalPresetControlEnabled;
@@ -81,12 +80,6 @@ namespace MultihopConfigurationTool
                 OnPropertyChanged(nameof(HasAnalog));
                 OnPropertyChanged(nameof(HasDigital));
             }
-        }
-
-        public AnalogTemp Temperature
-        {
-            get { return _temperature; }
-            set { _temperature = value; OnPropertyChanged(); }
         }
 
         /// <summary>

@@ -727,7 +727,6 @@ namespace MultihopConfigurationTool.ViewModels
 
         private int _ModbusMasterID;
         private string _lastAppResultString;
-        private DisplayStatus _lastAppResultStatus;
         private string AppUpdatePath;
         private string AppUpdateVer;
         private bool _ModbusMasterISMHID;
@@ -848,7 +847,6 @@ namespace MultihopConfigurationTool.ViewModels
 
         private void UnlockComms(string result, DisplayStatus status)
         {
-            LastAppResultStatus = status;
             LastAppResultString = result;
             StatusText = result;
             AddToAppWatcher(result, status);
@@ -905,12 +903,6 @@ namespace MultihopConfigurationTool.ViewModels
         {
             get { return _lastAppResultString; }
             set { _lastAppResultString = value; NotifyPropertyChanged(nameof(LastAppResultString)); }
-        }
-
-        public DisplayStatus LastAppResultStatus
-        {
-            get { return _lastAppResultStatus; }
-            set { _lastAppResultStatus = value; NotifyPropertyChanged(nameof(LastAppResultStatus)); }
         }
 
         public string StatusText
@@ -1134,13 +1126,12 @@ namespace MultihopConfigurationTool.ViewModels
         /// </summary>
         private async Task<bool> ReadMHDeviceType(int slaveID, int? deviceAddress)
         {
-            List<ushort> values = await Task.Run(() => _mainDevice.ReadHoldingRegisters(slaveID, deviceAddress, DX80MultiHopRadio.ModelRegister, 3));
+            List<ushort> values = await Task.Run(() => _mainDevice.ReadHoldingRegisters(slaveID, deviceAddress, DX80MultiHopRadio.ModelRegister, 1));
             if (values == null || values[0] == (ushort)DX80MultiHopRadio.MHRadioType.None || !Enum.IsDefined(typeof(DX80MultiHopRadio.MHRadioType), values[0]))
             {
                 return false;
             }
             ConfigurationRadio.RadioType = ((DX80MultiHopRadio.MHRadioType)values[0]).ToString();
-            AddToAppWatcher(string.Format("Found {0}, part number {1}", ConfigurationRadio.RadioType, (values[1] << 16) | values[2]), DisplayStatus.Info);
             return true;
         }
 
@@ -1278,9 +1269,7 @@ namespace MultihopConfigurationTool.ViewModels
 
         private async Task<List<byte>> ReadDeviceMemory(bool autoBoot, bool eeprom)
         {
-            List<byte> image = await InBootProgram(eeprom ? "Read EEPROM" : "Read firmware", autoBoot, info => _bootLoader.ReadMemory(info, eeprom), read => read != null);
-            ShowDeviceVersion(image, eeprom);
-            return image;
+            return await InBootProgram(eeprom ? "Read EEPROM" : "Read firmware", autoBoot, info => _bootLoader.ReadMemory(info, eeprom), read => read != null);
         }
 
         /// <summary>
@@ -1288,29 +1277,7 @@ namespace MultihopConfigurationTool.ViewModels
         /// </summary>
         private async Task WriteDeviceMemory(List<byte> image, bool autoBoot, bool verifyPartNumber, bool eeprom)
         {
-            if (await InBootProgram(eeprom ? "Write EEPROM" : "Write firmware", autoBoot, info => _bootLoader.WriteMemory(info, eeprom, image, verifyPartNumber), written => written))
-            {
-                ShowDeviceVersion(image, eeprom);
-            }
-        }
-
-        /// <summary>
-        /// Shows the version of the image now known to be on the device.
-        /// </summary>
-        private void ShowDeviceVersion(List<byte> image, bool eeprom)
-        {
-            if (image == null)
-            {
-                return;
-            }
-            if (eeprom)
-            {
-                CurrentDeviceVersions.DeviceEEPROMPNAndVersion = BootLoader.PartNumberAndVersion(image);
-            }
-            else
-            {
-                CurrentDeviceVersions.DeviceHexPNAndVersion = BootLoader.PartNumberAndVersion(image);
-            }
+            await InBootProgram(eeprom ? "Write EEPROM" : "Write firmware", autoBoot, info => _bootLoader.WriteMemory(info, eeprom, image, verifyPartNumber), written => written);
         }
         #endregion Reprogramming
 

@@ -17,10 +17,6 @@ namespace RadioStandIn
                 {
                     Console.WriteLine("Listening on 127.0.0.1:" + standIn.ListenTcp(int.Parse(args[i + 1])));
                 }
-                else if (args[i] == "--corrupt-boot-reply")
-                {
-                    standIn.Boot.CorruptReply = int.Parse(args[i + 1]);
-                }
                 else if (args[i] == "--serial")
                 {
                     standIn.ListenSerial(args[i + 1]);
@@ -29,7 +25,7 @@ namespace RadioStandIn
             }
             if (args.Length == 0)
             {
-                Console.WriteLine("Usage: RadioStandIn [--tcp PORT] [--serial DEVICE] [--dxm] [--corrupt-boot-reply N]");
+                Console.WriteLine("Usage: RadioStandIn [--tcp PORT] [--serial DEVICE] [--dxm]");
                 return 1;
             }
             Thread.Sleep(Timeout.Infinite);

@@ -24,7 +24,7 @@ namespace RadioStandIn
         /// </summary>
         private static readonly (int First, int Last)[] Held =
         {
-            (1, 16), (101, 116), (1000, 1799), (2000, 2799), (3000, 3319), (3600, 4099), (6000, 6299), (7000, 7002), (7010, 7013), (7020, 7020),
+            (1, 16), (101, 116), (1000, 1799), (2000, 2799), (3000, 3319), (3600, 4099), (6000, 6299), (7000, 7000), (7010, 7013), (7020, 7020),
         };
 
         private static readonly (int First, int Last)[] IOConfig = { (1000, 1799), (2000, 2799), (3000, 3319), (3600, 4099) };
@@ -33,7 +33,7 @@ namespace RadioStandIn
         private readonly ushort _addressFromSerial;
         private readonly ushort _parentFromSerial;
 
-        public Radio(ushort slaveID, ushort deviceAddress, ushort parentAddress, ushort role, ushort model, int partNumber)
+        public Radio(ushort slaveID, ushort deviceAddress, ushort parentAddress, ushort role, ushort model)
         {
             foreach (var range in Held)
             {
@@ -45,8 +45,6 @@ namespace RadioStandIn
             _addressFromSerial = deviceAddress;
             _parentFromSerial = parentAddress;
             _registers[Model] = model;
-            _registers[Model + 1] = (ushort)(partNumber >> 16);
-            _registers[Model + 2] = (ushort)partNumber;
             _registers[Role] = role;
             _registers[SlaveIDRegister] = slaveID;
             _registers[DeviceAddressRegister] = deviceAddress;

@@ -29,13 +29,17 @@ namespace RadioStandIn
             _dxm = dxm;
             Radios = new List<Radio>
             {
-                new Radio(slaveID: 1, deviceAddress: 0, parentAddress: 0, role: 1, model: 2, partNumber: 150002),
-                new Radio(slaveID: 11, deviceAddress: 5, parentAddress: 0, role: 3, model: 2, partNumber: 150002),
-                new Radio(slaveID: 12, deviceAddress: 6, parentAddress: 5, role: 2, model: 1, partNumber: 100001),
+                new Radio(slaveID: 1, deviceAddress: 0, parentAddress: 0, role: 1, model: 2),
+                new Radio(slaveID: 11, deviceAddress: 5, parentAddress: 0, role: 3, model: 2),
+                new Radio(slaveID: 12, deviceAddress: 6, parentAddress: 5, role: 2, model: 1),
             };
         }
 
         public List<Radio> Radios { get; private set; }
+        /// <summary>
+        /// How many Modbus frames have come in.
+        /// </summary>
+        public int Requests { get; private set; }
         /// <summary>
         /// The boot program of the device on the serial line.
         /// </summary>
@@ -49,6 +53,7 @@ namespace RadioStandIn
         {
             lock (_lock)
             {
+                Requests++;
                 int header = _dxm ? 1 : 0;
                 if (body.Length < header + 2)
                 {

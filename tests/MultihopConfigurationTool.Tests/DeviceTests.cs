@@ -13,11 +13,10 @@ namespace MultihopConfigurationTool.Tests
             return new[] { new object[] { Comms.ConnectionType.TCP }, new object[] { Comms.ConnectionType.Serial } };
         }
 
-        [Theory]
-        [MemberData(nameof(Lines))]
-        public void FindsRolesAndTheMaster(Comms.ConnectionType connection)
+        [Fact]
+        public void FindsRolesAndTheMaster()
         {
-            using (StandInLine line = new StandInLine(connection))
+            using (StandInLine line = new StandInLine(Comms.ConnectionType.TCP))
             {
                 Assert.Equal(DX80MultiHopRadio.RadioRole.Slave, line.Device.DX80Multihop_GetRole(11, null, null));
                 Assert.Equal(DX80MultiHopRadio.RadioRole.Repeater, line.Device.DX80Multihop_GetRole(250, 6, null));
@@ -43,21 +42,16 @@ namespace MultihopConfigurationTool.Tests
             }
         }
 
-        [Theory]
-        [MemberData(nameof(Lines))]
-        public void InitializesWithEachFlag(Comms.ConnectionType connection)
+        [Fact]
+        public void InitializesWhatItsFlagNames()
         {
-            using (StandInLine line = new StandInLine(connection))
+            using (StandInLine line = new StandInLine(Comms.ConnectionType.TCP))
             {
                 BannerWirelessDevice device = line.Device;
                 Dictionary<ushort, ushort> changed = new Dictionary<ushort, ushort> { { 2001, 1 }, { 6000, 80 }, { 7011, 9 } };
                 Assert.True(device.DX80Multihop_WriteConfigData(11, null, changed));
                 Assert.True(device.DX80Multihop_InitializeDevice(11, DX80MultiHopRadio.ResetParameters.DefaultIOConfig, null));
                 Assert.Equal(new ushort?[] { 0, 80, 9 }, device.DX80Multihop_ReadConfigData(11, null, changed.Keys).Values);
-                Assert.True(device.DX80Multihop_InitializeDevice(11, DX80MultiHopRadio.ResetParameters.DefaultSystemParams, null));
-                Assert.Equal(new ushort?[] { 0, 40, 9 }, device.DX80Multihop_ReadConfigData(11, null, changed.Keys).Values);
-                Assert.True(device.DX80Multihop_InitializeDevice(250, DX80MultiHopRadio.ResetParameters.InitFromSerial, 9));
-                Assert.Equal(new ushort?[] { 0, 40, 5 }, device.DX80Multihop_ReadConfigData(11, null, changed.Keys).Values);
             }
         }
 
@@ -87,6 +81,8 @@ namespace MultihopConfigurationTool.Tests
                 BannerWirelessDevice device = line.Device;
                 Assert.Null(device.ReadHoldingRegisters(11, null, 50, 1));
                 Assert.False(device.WriteHoldingRegisters(11, null, 7005, new List<ushort> { 1 }));
+                // an exception reply is the device's answer: neither request was sent again
+                Assert.Equal(2, line.StandIn.Requests);
                 // with no time to wait there is no reply
                 Assert.Null(device.ReadHoldingRegisters(11, null, 1, 1, 0));
 

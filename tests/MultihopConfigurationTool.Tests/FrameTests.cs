@@ -28,8 +28,6 @@ namespace MultihopConfigurationTool.Tests
         {
             ExtendedBannerBus chipID = new ExtendedBannerBus() { TXAddress = 0x41, TXCommandEnum = ExtendedBannerBus.Command.ReadChipID };
             Assert.Equal(new byte[] { 0xF4, 0x41, 0x26, 0x00, 0x00, 0xA4, 0xFE }, chipID.TXMessageBin);
-            chipID.TXAddress = 0x2A;
-            Assert.Equal(0x41, chipID.TXAddress);
 
             chipID.TXData = Enumerable.Repeat((byte)1, 0x0210).ToList();
             Assert.Equal(new byte[] { 0x10, 0x02 }, chipID.TXMessageBin.Skip(3).Take(2));

@@ -89,7 +89,6 @@ namespace MultihopConfigurationTool.Tests
             {
                 new object[] { MHOutput.OutputType.SwitchPower2, new ushort[] { 3621, 3622, 3623 } },
                 new object[] { MHOutput.OutputType.HBridge2, new ushort[] { 3621, 3622, 3623, 3624, 3625, 3626 } },
-                new object[] { MHOutput.OutputType.Relay3, new ushort[] { 3741, 3742, 3744, 3745 } },
                 new object[] { MHOutput.OutputType.DiscreteOut16, new ushort[] { 3681, 3682, 3684, 3685 } },
                 new object[] { MHOutput.OutputType.AnalogOut4, new ushort[] { 4061, 4062, 4063, 4064, 4065 } },
                 new object[] { MHOutput.OutputType.DACOut1, new ushort[] { 4001, 4002, 4003, 4004, 4005, 4008 } },

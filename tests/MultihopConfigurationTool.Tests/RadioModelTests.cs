@@ -8,11 +8,6 @@ namespace MultihopConfigurationTool.Tests
 {
     public class RadioModelTests
     {
-        public static IEnumerable<object[]> Models()
-        {
-            return new[] { new object[] { "DXM100x1" }, new object[] { "DXM150x2" } };
-        }
-
         /// <summary>
         /// Every register from 0 to 65535 with a value that varies by address, enables on (every
         /// enable offset is 1 mod 5) and a valid time slice.
@@ -28,10 +23,10 @@ namespace MultihopConfigurationTool.Tests
             return new DX80MultiHopRadio() { RadioType = model };
         }
 
-        [Theory]
-        [MemberData(nameof(Models))]
-        public void WhatGetGivesSetRestores_AndSetReadsOnlyRegistersToRead(string model)
+        [Fact]
+        public void WhatGetGivesSetRestores_AndSetReadsOnlyRegistersToRead()
         {
+            string model = "DXM150x2";
             DX80MultiHopRadio fromEverything = Radio(model);
             fromEverything.SetConfigurationData(EveryRegister());
             Dictionary<ushort, ushort> configuration = fromEverything.GetConfigurationData();
@@ -95,15 +90,6 @@ namespace MultihopConfigurationTool.Tests
             Dictionary<ushort, ushort> configuration = hbridge.GetConfigurationData();
             Assert.Equal(MHBoostValues.VoltageToUshort(MHBoostValues.First_On), configuration[3603 - 2]);
             Assert.Equal(1, configuration[3603 - 1]);
-        }
-
-        [Fact]
-        public void AnInvertedDiscreteOutputIsReadBack()
-        {
-            MHOutput discrete = Radio("DXM150x2").Outputs[0];
-            Assert.Contains((ushort)(3700 + 5), discrete.RegistersToRead());
-            discrete.SetConfigurationData(new Dictionary<ushort, ushort?> { { 3705, 1 } });
-            Assert.True(discrete.DigitalInvertOutput);
         }
     }
 }

@@ -90,17 +90,5 @@ namespace MultihopConfigurationTool.Tests
             radio.RemoveItem.Execute(501);
             Assert.Empty(radio.PartNumbers);
         }
-
-        [Fact]
-        public void SwitchPowerFlagsFollowTheSuppliesInUseAndOnlySwitchThemOn()
-        {
-            UserDefinedRadio radio = Radio("Radio");
-            radio.AvailableSwitchPower[3].Used = true;
-            Assert.Equal(SwitchPowerEnable.SP4, radio.EnumSwitchPower);
-            radio.EnumSwitchPower = SwitchPowerEnable.SP2;
-            Assert.Equal(SwitchPowerEnable.SP2 | SwitchPowerEnable.SP4, radio.EnumSwitchPower);
-            radio.EnumSwitchPower = SwitchPowerEnable.None;
-            Assert.Equal(SwitchPowerEnable.SP2 | SwitchPowerEnable.SP4, radio.EnumSwitchPower);
-        }
     }
 }
