@@ -141,7 +141,7 @@ namespace MultihopConfigurationTool
         /// </summary>
         public ushort CounterPresetRegister
         {
-            get { return (ushort)(BlockStart + DiscretePresetOffset); }
+            get { return DiscreteCounterPresetRegister; }
         }
 
         public ushort DiscreteCounterPresetRegister

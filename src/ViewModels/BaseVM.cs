@@ -1121,8 +1121,7 @@ namespace MultihopConfigurationTool.ViewModels
         }
 
         /// <summary>
-        /// Reads the radio's model and part number; a known model becomes the configuration
-        /// radio's type.
+        /// Reads the radio's model; a known model becomes the configuration radio's type.
         /// </summary>
         private async Task<bool> ReadMHDeviceType(int slaveID, int? deviceAddress)
         {
@@ -1144,8 +1143,7 @@ namespace MultihopConfigurationTool.ViewModels
             List<ushort> values = null;
             if (LockComms("", false, 1))
             {
-                values = isMHAddress ? _mainDevice.ReadHoldingRegisters(250, slaveID, start, count, timeOut * 1000)
-                                     : _mainDevice.ReadHoldingRegisters(slaveID, null, start, count, timeOut * 1000);
+                values = _mainDevice.ReadHoldingRegisters(isMHAddress ? BannerWirelessDevice.MultihopRouteSlaveID : slaveID, isMHAddress ? slaveID : (int?)null, start, count, timeOut * 1000);
                 UnlockComms(string.Format("{0} reading {1} registers from {2}", values != null ? "Success" : "Failed", count, start),
                     values != null ? DisplayStatus.Success : DisplayStatus.Error);
             }
@@ -1161,8 +1159,7 @@ namespace MultihopConfigurationTool.ViewModels
             List<ushort> toWrite = values.TakeWhile(x => x.HasValue).Select(x => x.Value).ToList();
             if (toWrite.Count > 0 && LockComms("", false, 1))
             {
-                success = isMHAddress ? _mainDevice.WriteHoldingRegisters(250, slaveID, start, toWrite, timeOut * 1000)
-                                      : _mainDevice.WriteHoldingRegisters(slaveID, null, start, toWrite, timeOut * 1000);
+                success = _mainDevice.WriteHoldingRegisters(isMHAddress ? BannerWirelessDevice.MultihopRouteSlaveID : slaveID, isMHAddress ? slaveID : (int?)null, start, toWrite, timeOut * 1000);
                 UnlockComms(string.Format("{0} writing {1} registers from {2}", success ? "Success" : "Failed", toWrite.Count, start),
                     success ? DisplayStatus.Success : DisplayStatus.Error);
             }
