@@ -60,9 +60,16 @@ namespace MultihopConfigurationTool
                         tmenu.Header = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                     }
                 }
-                // Caller stays set until the delegate finishes; an exception here would leave
-                // Caller set and every async command disabled.
-                await _Delegate();
+                // Caller stays set until the delegate finishes; an exception it throws is shown,
+                // and the caption and Caller are restored as after a finished run.
+                try
+                {
+                    await _Delegate();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
                 if (tcast != null)
                     tcast.Content = prevConent;
                 else if (tmenu != null)

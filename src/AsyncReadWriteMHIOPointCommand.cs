@@ -38,18 +38,16 @@ namespace MultihopConfigurationTool
                     prevContent = tcast.Content.ToString();
                     tcast.Content = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                 }
-                if (ReadCommand)
-                    await MHReadDelegate(PointToReadorWrite);
-                else
-                    await MHWriteDelegate(PointToReadorWrite);
-                // A MenuItem is only switched to the cancel caption after the work ends and is
-                // restored right away, so it never shows cancel during the operation.
-                if(param != null && param is MenuItem)
+                else if (param is MenuItem)
                 {
                     titem = param as MenuItem;
                     prevContent = titem.Header.ToString();
                     titem.Header = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                 }
+                if (ReadCommand)
+                    await MHReadDelegate(PointToReadorWrite);
+                else
+                    await MHWriteDelegate(PointToReadorWrite);
                 if(tcast != null)
                     tcast.Content = prevContent;
                 else if (titem != null)

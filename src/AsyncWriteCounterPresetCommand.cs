@@ -34,6 +34,12 @@ namespace MultihopConfigurationTool
                     prevContent = tcast.Content.ToString();
                     tcast.Content = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                 }
+                else if (param is MenuItem)
+                {
+                    titem = param as MenuItem;
+                    prevContent = titem.Header.ToString();
+                    titem.Header = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
+                }
 
                 // Universal or analog inputs take priority over digital, and the fallback uses the
                 // generic preset fields.
@@ -73,14 +79,6 @@ namespace MultihopConfigurationTool
                     TheInput.PresetControlEnabled = true;
                 }
 
-                // As with point commands, a MenuItem caption changes only after the write and is
-                // restored immediately.
-                if(param != null && param is MenuItem)
-                {
-                    titem = param as MenuItem;
-                    prevContent = titem.Header.ToString();
-                    titem.Header = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
-                }
                 if(tcast != null)
                     tcast.Content = prevContent;
                 else if (titem != null)

@@ -403,10 +403,8 @@ namespace MultihopConfigurationTool
                          IPAddress iP = DeviceIPAddress;
                          int port = TCPPort;
                          int lineSilence = LineSilence;
-                         // The cast binds before the multiply, so the fraction of TimeoutSec is
-                         // dropped before scaling: 5.0 gives 5000 ms and 45.0 gives 45000 ms, but
-                         // 2.5 would give 2000 ms.
-                         int timeout = (int)TimeoutSec * 1000;
+                         // TimeoutSec is scaled before the cast, so 2.5 gives 2500 ms.
+                         int timeout = (int)(TimeoutSec * 1000);
                          int retries = Retries;
                          int DeviceID = ModbusID;
                          int masterPingAddress = MasterPingAddress;
@@ -514,8 +512,8 @@ namespace MultihopConfigurationTool
                IPAddress iP = DeviceIPAddress;
                int port = TCPPort;
                int lineSilence = LineSilence;
-               // Same truncation as in Connect_Click: 5.0 gives 5000 ms.
-               int timeout = (int)TimeoutSec * 1000;
+               // Scaled as in Connect_Click: 5.0 gives 5000 ms.
+               int timeout = (int)(TimeoutSec * 1000);
                int retries = Retries;
                _Connecting = true;
                bool echoc = EchoCancellation;

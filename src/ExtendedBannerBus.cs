@@ -334,7 +334,7 @@ namespace MultihopConfigurationTool
                         break;
                     /* All the rest */
                     default:
-                        rv = Comms.ConnectionAction.Repeat;
+                        rv = Comms.ConnectionAction.Proceed;
                         break; 
                 }
                 

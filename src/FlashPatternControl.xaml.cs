@@ -180,9 +180,8 @@ namespace MultihopConfigurationTool
 
             if (sender is ToggleButton)
             {
-                // _BlinkBoard is null until the animation has been started once, so this handler
-                // relies on Checked having run first.
-                _BlinkBoard.Stop();
+                // _BlinkBoard is null until the animation has been started once.
+                _BlinkBoard?.Stop();
                 High.HighLightedBit = -1; /* reset color of all checkboxes */
                 Low.HighLightedBit = -1;
                 (sender as ToggleButton).Content = "Start animation";

@@ -38,13 +38,9 @@ namespace MultihopConfigurationTool
         #region user defined types
         public enum GregBusParity : byte
         {
-            /// <summary>
-            /// Odd and Even have the same value 0x01, so the two cannot be told apart once cast to
-            /// a byte.
-            /// </summary>
             None = 0x00,
             Odd = 0x01,
-            Even = 0x01,
+            Even = 0x02,
         }
         public enum GregBusBaudRate : byte
         {
@@ -172,11 +168,10 @@ namespace MultihopConfigurationTool
             get
             {
                 StringBuilder MyMessage = new StringBuilder();
-                foreach (byte value in _TXbinaryCommand)
+                foreach (byte value in TXMessageBin)
                 {
                     MyMessage.Append(value.ToString("x2"));
                 }
-                MyMessage.Append(CalculateChecksum(_TXbinaryCommand).ToString("x2"));
                 return MyMessage.ToString();
             }
         }
@@ -219,9 +214,6 @@ namespace MultihopConfigurationTool
                 {
                     MyMessage.Append(value.ToString("x2"));
                 }
-                // The received frame already contains its checksum, so this appends a recomputed
-                // checksum as a sixth byte of text.
-                MyMessage.Append(CalculateChecksum(_RXbinaryCommand).ToString("x2"));
                 return MyMessage.ToString();
             }
             set { throw new NotSupportedException(); }

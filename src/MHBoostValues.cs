@@ -79,7 +79,8 @@ namespace MultihopConfigurationTool
 
 
             Off_RegisterValue = VoltageToRegisterValue[Off_Voltage];
-            First_On_RegisterValue = Max_RegisterValue = VoltageToRegisterValue[Max_Voltage];
+            First_On_RegisterValue = VoltageToRegisterValue[First_On];
+            Max_RegisterValue = VoltageToRegisterValue[Max_Voltage];
         }
 
         public static ushort VoltageToUshort(int voltage, bool IsDXM100x1 = false)

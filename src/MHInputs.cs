@@ -277,10 +277,9 @@ namespace MultihopConfigurationTool
                 // Duration() drops any sign and the truncation drops sub-millisecond parts, so
                 // only whole non-negative milliseconds reach the rounding below.
                 IntWarmup = Convert.ToInt32(Math.Truncate(value.Duration().TotalMilliseconds));
-                // An off-slice value is moved by one slice in the direction of travel from the
-                // last accepted warmup, and the division that follows floors it. With a 40 ms
-                // slice and a previous 200 ms, entering 210 gives 250, stored as 6 slices (240
-                // ms).
+                // An off-slice value goes to the next slice in the direction of travel from the
+                // last accepted warmup. With a 40 ms slice and a previous 200 ms, entering 210
+                // gives 6 slices (240 ms); from there, entering 230 gives 5 slices (200 ms).
                 if ((IntWarmup % (int)TimeSlice) != 0)
                 {
                     // here we are going to round the value to the closet value of the next timeslice
@@ -288,7 +287,7 @@ namespace MultihopConfigurationTool
                     if (IntWarmup > _prevWarmup) // if you are incrementing, you round up the next time slice
                         IntWarmup += (int)TimeSlice;
                     else
-                        IntWarmup -= (int)TimeSlice;
+                        IntWarmup -= IntWarmup % (int)TimeSlice;
 
                 }
                 // Remembers the slice-aligned milliseconds before clamping, so the next edit can

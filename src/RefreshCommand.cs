@@ -31,8 +31,15 @@ namespace MultihopConfigurationTool
                     prevConent = tcast.Content.ToString();
                     tcast.Content = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                 }
-                await _Delegate();
-                RefreshAction();
+                try
+                {
+                    await _Delegate();
+                    RefreshAction();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
                 if (tcast != null)
                     tcast.Content = prevConent;
                 Caller = null;

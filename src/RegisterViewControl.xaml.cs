@@ -348,17 +348,25 @@ namespace MultihopConfigurationTool
             var slidcopy = RegViewSlaveID;
             var timeoutcopy = TimeOut;
             var ismhidcopy = IsMHAddress;
-            var success = await System.Threading.Tasks.Task.Run(() =>
+            try
             {
-                return RemoteWriteFunction(
-                    slidcopy,
-                    Convert.ToUInt16(_mbWriteRegs.StartReg),
-                    _mbWriteRegs.ValuesUInt16,
-                    timeoutcopy,
-                    ismhidcopy);
+                var success = await System.Threading.Tasks.Task.Run(() =>
+                {
+                    return RemoteWriteFunction(
+                        slidcopy,
+                        Convert.ToUInt16(_mbWriteRegs.StartReg),
+                        _mbWriteRegs.ValuesUInt16,
+                        timeoutcopy,
+                        ismhidcopy);
 
-            });
-            this.EnableElements();
+                });
+            }
+            finally
+            {
+                // A value outside 0 to 65535 throws before anything is written; the command
+                // shows the error, and the write grid is enabled again either way.
+                this.EnableElements();
+            }
         }
 
         // button command: One Shot Read

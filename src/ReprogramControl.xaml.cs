@@ -411,7 +411,7 @@ namespace MultihopConfigurationTool
 				{
 					IntelHex16 IH16 = new IntelHex16();
 					IH16.ByteArray = temp.ToArray();
-					IH16.EepromSize = CurrentBootLoader.EEPSize;
+					IH16.EepromSize = CurrentBootLoader.AppSize;
 					string fileName = HexFileFromDeviceName;
 					try
 					{

@@ -33,12 +33,20 @@ namespace MultihopConfigurationTool
                     prevConent = tcast.Content.ToString();
                     tcast.Content = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                 }
-                StartPollingAction();
+                try
+                {
+                    StartPollingAction();
+                    // Passing null as the stop command would release the lock and leave polling
+                    // without a stop control.
+                    Caller = StopPollingCommand;
+                }
+                catch (Exception ex)
+                {
+                    Caller = null;
+                    MessageBox.Show(ex.Message);
+                }
                 if (tcast != null)
                     tcast.Content = prevConent;
-                // Passing null as the stop command would release the lock and leave polling
-                // without a stop control.
-                Caller = StopPollingCommand;
                 CommandManager.InvalidateRequerySuggested();
             }
         }

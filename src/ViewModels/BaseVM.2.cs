@@ -22,8 +22,8 @@ namespace MultihopConfigurationTool.ViewModels
     {
         /// <summary>
         /// Disables the point's controls, confirms the radio, and reads the point's registers into
-        /// it. The controls are turned on again only when the point was found exactly once in the
-        /// radio's list.
+        /// it. The controls are turned on again unless the radio type changed and the point was
+        /// not found exactly once in the new radio's list.
         /// </summary>
         private async System.Threading.Tasks.Task ReadMHIOPoint(IMultihopParameters pointtoread)
         {
@@ -156,7 +156,7 @@ namespace MultihopConfigurationTool.ViewModels
 
                 // This re-enables whichever object pointtoread now refers to. After a radio type
                 // change, the caller's original object stays disabled.
-                if (proceed)
+                if (proceed || !ret.Item4)
                 {
                     if (pointtoread is MHInput)
                     {

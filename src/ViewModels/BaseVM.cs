@@ -220,7 +220,7 @@ namespace MultihopConfigurationTool.ViewModels
                 reply = await SetupMHRead(ete);
                 IntProgressBarUpdater(1);
 
-                message = "Unable to locate device";
+                message = reply.Item1 ? "No restore option selected" : "Unable to locate device";
                 DisplayStatus status = DisplayStatus.Error;
 
 
@@ -305,7 +305,7 @@ namespace MultihopConfigurationTool.ViewModels
                 message = "Unable to ID device";
                 DisplayStatus status = DisplayStatus.Error;
 
-                if (reply.Item1 && !_AppWideTokenSource.IsCancellationRequested)
+                if (reply.Item1 && !reply.Item4 && !_AppWideTokenSource.IsCancellationRequested)
                 {
                     Dictionary<ushort, ushort> configdata = new Dictionary<ushort, ushort>();
                     foreach(DX80MultiHopRadio.RemapRegister reg in RemapRegisterValues)
@@ -321,6 +321,10 @@ namespace MultihopConfigurationTool.ViewModels
                     message = string.Format("{0} write remap register contents", success ? "Success" : "Failed");
 
                     
+                }
+                if (reply.Item4)
+                {
+                    message = "Device type changed";
                 }
                 UnlockComms(message, status);
                 CleanupMHRead();

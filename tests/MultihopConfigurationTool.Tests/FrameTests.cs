@@ -62,15 +62,17 @@ namespace MultihopConfigurationTool.Tests
 
             ExtendedBannerBus exit = Sent(new ExtendedBannerBus() { TXAddress = ExtendedBannerBus.BootAddress, TXCommandEnum = ExtendedBannerBus.Command.ExitBootProgram });
             exit.RXMessageBin = Reply(0x40, 0x2F, 0x06);
-            Assert.Equal(Comms.ConnectionAction.Repeat, exit.ProcessRX());
+            Assert.Equal(Comms.ConnectionAction.Proceed, exit.ProcessRX());
         }
 
         [Fact]
         public void GregBusFramesAreFiveBytesEndingInTheirChecksum()
         {
-            GregBus parity = new GregBus() { TXCommandEnum = GregBus.Command.WriteConfig, TXDataCode = GregBus.GregBusParityDataCode, TXData = 0x0001 };
+            GregBus parity = new GregBus() { TXCommandEnum = GregBus.Command.WriteConfig, TXDataCode = GregBus.GregBusParityDataCode, TXData = (byte)GregBus.GregBusParity.Odd };
             Assert.Equal(new byte[] { 0x03, 0xA1, 0x00, 0x01, 0xF9 }, parity.TXMessageBin);
-            Assert.Equal("03a10001f9", parity.TXMessage.Substring(0, 10));
+            Assert.Equal("03a10001f9", parity.TXMessage);
+            parity.TXData = (byte)GregBus.GregBusParity.Even;
+            Assert.Equal(new byte[] { 0x03, 0xA1, 0x00, 0x02, 0xFA }, parity.TXMessageBin);
         }
 
         [Fact]

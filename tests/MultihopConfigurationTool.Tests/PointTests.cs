@@ -34,7 +34,7 @@ namespace MultihopConfigurationTool.Tests
             input.Warmup = TimeSpan.FromMilliseconds(210);
             Assert.Equal(TimeSpan.FromMilliseconds(240), input.Warmup);
             input.Warmup = TimeSpan.FromMilliseconds(230);
-            Assert.Equal(TimeSpan.FromMilliseconds(160), input.Warmup);
+            Assert.Equal(TimeSpan.FromMilliseconds(200), input.Warmup);
             input.Warmup = TimeSpan.FromHours(1);
             Assert.Equal(TimeSpan.FromMilliseconds(65535 * 40), input.Warmup);
             input.TimeSlice = DX80MultiHopRadio.TimeSlice.Tenms;
