@@ -118,7 +118,7 @@ namespace MultihopConfigurationTool
             slaveID = 0;
             deviceAddress = 0;
             List<ushort> values = ReadHoldingRegisters(MultihopRouteSlaveID, masterPingAddress, DX80MultiHopRadio.RoleRegister,
-                (ushort)(DX80MultiHopRadio.SlaveIDRegister - DX80MultiHopRadio.RoleRegister + 1), timeOut);
+                DX80MultiHopRadio.SlaveIDRegister - DX80MultiHopRadio.RoleRegister + 1, timeOut);
             if (values == null || values[0] != (ushort)DX80MultiHopRadio.RadioRole.MultiHopMaster)
             {
                 return false;

@@ -292,8 +292,8 @@ namespace MultihopConfigurationTool
                 }
                 // Remembers the slice-aligned milliseconds before clamping, so the next edit can
                 // tell whether the user went up or down.
-                _prevWarmup = ((int)(IntWarmup / (int)TimeSlice)) * (int)TimeSlice;
-                int temp = (int)(IntWarmup / (int)TimeSlice);
+                _prevWarmup = IntWarmup / (int)TimeSlice * (int)TimeSlice;
+                int temp = IntWarmup / (int)TimeSlice;
                 ushort ConvertWarmup = 0;
                 // The register holds a slice count in a ushort, so counts past 65535 are pinned
                 // there and negative counts become 0.

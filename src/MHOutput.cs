@@ -377,11 +377,11 @@ namespace MultihopConfigurationTool
             {
                 if (value)
                 {
-                    _HBridgeParameters[HBridgeOffset.HoldLastState] = (ushort)0x0001;
+                    _HBridgeParameters[HBridgeOffset.HoldLastState] = 0x0001;
                 }
                 else
                 {
-                    _HBridgeParameters[HBridgeOffset.HoldLastState] = (ushort)0x0000;
+                    _HBridgeParameters[HBridgeOffset.HoldLastState] = 0x0000;
                 }
                 OnPropertyChanged("HBridgeHoldLastState");
             }
@@ -394,11 +394,11 @@ namespace MultihopConfigurationTool
             {
                 if (value)
                 {
-                    _HBridgeParameters[HBridgeOffset.DefaultOutputState] = (ushort)0x0001;
+                    _HBridgeParameters[HBridgeOffset.DefaultOutputState] = 0x0001;
                 }
                 else
                 {
-                    _HBridgeParameters[HBridgeOffset.DefaultOutputState] = (ushort)0x0000;
+                    _HBridgeParameters[HBridgeOffset.DefaultOutputState] = 0x0000;
                 }
                 OnPropertyChanged("HBridgeDefaultOutput");
             }
@@ -452,13 +452,13 @@ namespace MultihopConfigurationTool
         {
             // Only the high word of the 32-bit time field is kept; the low word is always passed
             // as 0.
-            get { return MultihopUtilities.MH32BitFieldToTimeSpan(0x0000, (ushort?)_HBridgeParameters[HBridgeOffset.WarmupCapTime], TimeSlice); }
+            get { return MultihopUtilities.MH32BitFieldToTimeSpan(0x0000, _HBridgeParameters[HBridgeOffset.WarmupCapTime], TimeSlice); }
             set
             {
-                ushort? lo = (ushort?)0x0000;
-                ushort? hi = (ushort?)0x0000;
+                ushort? lo = 0x0000;
+                ushort? hi = 0x0000;
 
-                MultihopUtilities.TimeSpanToUshorts(value, TimeSlice, 0x0000, (ushort?)_HBridgeParameters[HBridgeOffset.WarmupCapTime], out lo, out hi);
+                MultihopUtilities.TimeSpanToUshorts(value, TimeSlice, 0x0000, _HBridgeParameters[HBridgeOffset.WarmupCapTime], out lo, out hi);
 
                 // Only the high half is stored, so any part of the time that needs the low word is
                 // dropped.
@@ -470,13 +470,13 @@ namespace MultihopConfigurationTool
 
         public TimeSpan HBridgeActiveCurrentTime
         {
-            get { return MultihopUtilities.MH32BitFieldToTimeSpan(0x0000, (ushort?)_HBridgeParameters[HBridgeOffset.ActiveCurrentTime], TimeSlice); }
+            get { return MultihopUtilities.MH32BitFieldToTimeSpan(0x0000, _HBridgeParameters[HBridgeOffset.ActiveCurrentTime], TimeSlice); }
             set
             {
-                ushort? lo = (ushort?)0x0000;
-                ushort? hi = (ushort?)0x0000;
+                ushort? lo = 0x0000;
+                ushort? hi = 0x0000;
 
-                MultihopUtilities.TimeSpanToUshorts(value, TimeSlice, 0x0000, (ushort?)_HBridgeParameters[HBridgeOffset.ActiveCurrentTime], out lo, out hi);
+                MultihopUtilities.TimeSpanToUshorts(value, TimeSlice, 0x0000, _HBridgeParameters[HBridgeOffset.ActiveCurrentTime], out lo, out hi);
                 _HBridgeParameters[HBridgeOffset.ActiveCurrentTime] = hi;
 
                 OnPropertyChanged("HBridgeActiveCurrentTime");
@@ -523,60 +523,60 @@ namespace MultihopConfigurationTool
         private static Dictionary<OutputType, ushort> _TypeToRegisterStart = new Dictionary<OutputType, ushort>()
         {
             //switch power
-            { OutputType.None, (ushort)0 },
-            { OutputType.SwitchPower1, (ushort)3600 },
-            { OutputType.SwitchPower2, (ushort)3620 },
-            { OutputType.SwitchPower3, (ushort)3640 },
-            { OutputType.SwitchPower4, (ushort)3660 },
+            { OutputType.None, 0 },
+            { OutputType.SwitchPower1, 3600 },
+            { OutputType.SwitchPower2, 3620 },
+            { OutputType.SwitchPower3, 3640 },
+            { OutputType.SwitchPower4, 3660 },
             //hbridge
-            { OutputType.HBridge1, (ushort)3603 },
-            { OutputType.HBridge2, (ushort)3623 },
-            { OutputType.HBridge3, (ushort)3643 },
-            { OutputType.HBridge4, (ushort)3663 },
+            { OutputType.HBridge1, 3603 },
+            { OutputType.HBridge2, 3623 },
+            { OutputType.HBridge3, 3643 },
+            { OutputType.HBridge4, 3663 },
             //discrete
-            { OutputType.DiscreteOut1, (ushort)3700 },
-            { OutputType.DiscreteOut2, (ushort)3720 },
-            { OutputType.DiscreteOut3, (ushort)3740 },
-            { OutputType.DiscreteOut4, (ushort)3760 },
-            { OutputType.DiscreteOut5, (ushort)3780 },
-            { OutputType.DiscreteOut6, (ushort)3800 },
-            { OutputType.DiscreteOut7, (ushort)3820 },
-            { OutputType.DiscreteOut8, (ushort)3840 },
-            { OutputType.DiscreteOut9, (ushort)3860 },
-            { OutputType.DiscreteOut10, (ushort)3880 },
-            { OutputType.DiscreteOut11, (ushort)3900 },
-            { OutputType.DiscreteOut12, (ushort)3920 },
-            { OutputType.DiscreteOut13, (ushort)3940 },
-            { OutputType.DiscreteOut14, (ushort)3960 },
-            { OutputType.DiscreteOut15, (ushort)3980 },
-            { OutputType.DiscreteOut16, (ushort)3680 },
+            { OutputType.DiscreteOut1, 3700 },
+            { OutputType.DiscreteOut2, 3720 },
+            { OutputType.DiscreteOut3, 3740 },
+            { OutputType.DiscreteOut4, 3760 },
+            { OutputType.DiscreteOut5, 3780 },
+            { OutputType.DiscreteOut6, 3800 },
+            { OutputType.DiscreteOut7, 3820 },
+            { OutputType.DiscreteOut8, 3840 },
+            { OutputType.DiscreteOut9, 3860 },
+            { OutputType.DiscreteOut10, 3880 },
+            { OutputType.DiscreteOut11, 3900 },
+            { OutputType.DiscreteOut12, 3920 },
+            { OutputType.DiscreteOut13, 3940 },
+            { OutputType.DiscreteOut14, 3960 },
+            { OutputType.DiscreteOut15, 3980 },
+            { OutputType.DiscreteOut16, 3680 },
             //analog
-            { OutputType.AnalogOut1, (ushort)4000 },
-            { OutputType.AnalogOut2, (ushort)4020 },
-            { OutputType.AnalogOut3, (ushort)4040 },
-            { OutputType.AnalogOut4, (ushort)4060 },
+            { OutputType.AnalogOut1, 4000 },
+            { OutputType.AnalogOut2, 4020 },
+            { OutputType.AnalogOut3, 4040 },
+            { OutputType.AnalogOut4, 4060 },
             //DAC
-            { OutputType.DACOut1, (ushort)4000 },
-            { OutputType.DACOut2, (ushort)4020 },
-            { OutputType.DACOut3, (ushort)4040 },
-            { OutputType.DACOut4, (ushort)4060 },
+            { OutputType.DACOut1, 4000 },
+            { OutputType.DACOut2, 4020 },
+            { OutputType.DACOut3, 4040 },
+            { OutputType.DACOut4, 4060 },
             //relay
-            { OutputType.Relay1, (ushort)3700 },
-            { OutputType.Relay2, (ushort)3720 },
-            { OutputType.Relay3, (ushort)3740 },
-            { OutputType.Relay4, (ushort)3760 },
-            { OutputType.Relay5, (ushort)3780 },
-            { OutputType.Relay6, (ushort)3800 },
-            { OutputType.Relay7, (ushort)3820 },
-            { OutputType.Relay8, (ushort)3840 },
-            { OutputType.Relay9, (ushort)3860 },
-            { OutputType.Relay10, (ushort)3880 },
-            { OutputType.Relay11, (ushort)3900 },
-            { OutputType.Relay12, (ushort)3920 },
-            { OutputType.Relay13, (ushort)3940 },
-            { OutputType.Relay14, (ushort)3960 },
-            { OutputType.Relay15, (ushort)3980 },
-            { OutputType.Relay16, (ushort)3680 },
+            { OutputType.Relay1, 3700 },
+            { OutputType.Relay2, 3720 },
+            { OutputType.Relay3, 3740 },
+            { OutputType.Relay4, 3760 },
+            { OutputType.Relay5, 3780 },
+            { OutputType.Relay6, 3800 },
+            { OutputType.Relay7, 3820 },
+            { OutputType.Relay8, 3840 },
+            { OutputType.Relay9, 3860 },
+            { OutputType.Relay10, 3880 },
+            { OutputType.Relay11, 3900 },
+            { OutputType.Relay12, 3920 },
+            { OutputType.Relay13, 3940 },
+            { OutputType.Relay14, 3960 },
+            { OutputType.Relay15, 3980 },
+            { OutputType.Relay16, 3680 },
         };
 
         private static Dictionary<HBridgeOffset, int> _HBridgeSpecialOffsets
@@ -1187,11 +1187,11 @@ namespace MultihopConfigurationTool
                 // Zero is ignored and raises no notification. Otherwise the first enum member, in
                 // Enum.GetValues order, whose flag is set in value is kept, so only one flag
                 // survives.
-                if ((ushort)value != 0x0000)
+                if (value != 0x0000)
                 {
                     foreach (SwitchPowerEnable val in Enum.GetValues(typeof(SwitchPowerEnable)))
                     {
-                        if (((Enum)value).HasFlag(val))
+                        if (value.HasFlag(val))
                         {
                             _SwitchPower = val;
                             OnPropertyChanged("SwitchPower");
@@ -1219,11 +1219,11 @@ namespace MultihopConfigurationTool
             {
                 if (value)
                 {
-                    _SwitchPowerParameters[SwitchPowerOffset.HoldLastState] = (ushort)0x0001;
+                    _SwitchPowerParameters[SwitchPowerOffset.HoldLastState] = 0x0001;
                 }
                 else
                 {
-                    _SwitchPowerParameters[SwitchPowerOffset.HoldLastState] = (ushort)0x0000;
+                    _SwitchPowerParameters[SwitchPowerOffset.HoldLastState] = 0x0000;
                 }
                 OnPropertyChanged("SwitchPowerHoldLastState");
             }
@@ -1236,11 +1236,11 @@ namespace MultihopConfigurationTool
             {
                 if (value)
                 {
-                    _SwitchPowerParameters[SwitchPowerOffset.DefaultOutputState] = (ushort)0x0001;
+                    _SwitchPowerParameters[SwitchPowerOffset.DefaultOutputState] = 0x0001;
                 }
                 else
                 {
-                    _SwitchPowerParameters[SwitchPowerOffset.DefaultOutputState] = (ushort)0x0000;
+                    _SwitchPowerParameters[SwitchPowerOffset.DefaultOutputState] = 0x0000;
                 }
                 OnPropertyChanged("SwitchPowerDefaultOutput");
             }

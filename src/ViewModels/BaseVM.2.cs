@@ -510,7 +510,7 @@ namespace MultihopConfigurationTool.ViewModels
                 _mainDevice.Connection = commType;
                 // The remote port flag puts 5 in the high byte: 256 * 5 = 1280 when the radio sits
                 // on port 5, else 0.
-                _mainDevice.DXMRemotePortFlag = (ushort)(DXMRadioOnPort5 ? (ushort)256 * 5 : 0);
+                _mainDevice.DXMRemotePortFlag = (ushort)(DXMRadioOnPort5 ? 256 * 5 : 0);
                 _mainDevice.Connected = true;
                 _mainDevice.StopToken = token;
 
@@ -752,7 +752,7 @@ namespace MultihopConfigurationTool.ViewModels
             _mainDevice.EchoCancellation = echoCancellation;
             // Same high-byte encoding as the normal connect path, 256 * 5 = 1280 or 0, so both
             // paths address the device alike.
-            _mainDevice.DXMRemotePortFlag = (ushort)(DXMRadioOnPort5 ? (ushort)256 * 5 : 0);
+            _mainDevice.DXMRemotePortFlag = (ushort)(DXMRadioOnPort5 ? 256 * 5 : 0);
             _mainDevice.Connected = true;
             _mainDevice.Connection = commType;
             ModbusMasterID = deviceID;
@@ -788,7 +788,7 @@ namespace MultihopConfigurationTool.ViewModels
                 _mainDevice.Retries = Retry;
                 _mainDevice.LineSilence = LineSilence;
                 _mainDevice.Connection = CommType;
-                _mainDevice.DXMRemotePortFlag = (ushort)(DXMRadioOnPort5 ? (ushort)256 * 5 : 0);
+                _mainDevice.DXMRemotePortFlag = (ushort)(DXMRadioOnPort5 ? 256 * 5 : 0);
                 int tempmhaddr = 0;
                 int tempslid = 0;
 

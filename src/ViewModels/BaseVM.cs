@@ -1147,7 +1147,7 @@ namespace MultihopConfigurationTool.ViewModels
             List<ushort> values = null;
             if (LockComms("", false, 1))
             {
-                values = _mainDevice.ReadHoldingRegisters(isMHAddress ? BannerWirelessDevice.MultihopRouteSlaveID : slaveID, isMHAddress ? slaveID : (int?)null, start, count, timeOut * 1000);
+                values = _mainDevice.ReadHoldingRegisters(isMHAddress ? BannerWirelessDevice.MultihopRouteSlaveID : slaveID, isMHAddress ? slaveID : null, start, count, timeOut * 1000);
                 UnlockComms(string.Format("{0} reading {1} registers from {2}", values != null ? "Success" : "Failed", count, start),
                     values != null ? DisplayStatus.Success : DisplayStatus.Error);
             }
@@ -1163,7 +1163,7 @@ namespace MultihopConfigurationTool.ViewModels
             List<ushort> toWrite = values.TakeWhile(x => x.HasValue).Select(x => x.Value).ToList();
             if (toWrite.Count > 0 && LockComms("", false, 1))
             {
-                success = _mainDevice.WriteHoldingRegisters(isMHAddress ? BannerWirelessDevice.MultihopRouteSlaveID : slaveID, isMHAddress ? slaveID : (int?)null, start, toWrite, timeOut * 1000);
+                success = _mainDevice.WriteHoldingRegisters(isMHAddress ? BannerWirelessDevice.MultihopRouteSlaveID : slaveID, isMHAddress ? slaveID : null, start, toWrite, timeOut * 1000);
                 UnlockComms(string.Format("{0} writing {1} registers from {2}", success ? "Success" : "Failed", toWrite.Count, start),
                     success ? DisplayStatus.Success : DisplayStatus.Error);
             }
