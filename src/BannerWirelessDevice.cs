@@ -94,7 +94,7 @@ namespace MultihopConfigurationTool
         }
         #endregion
 
-        #region Radio jobs
+        #region Radio operations
         /// <summary>
         /// The radio's role, or None when it does not answer.
         /// </summary>

@@ -161,10 +161,10 @@ namespace MultihopConfigurationTool
             settings.IgnoreWhitespace = true;
 
             // Create a reader.
-            using (XmlReader xwrite = XmlReader.Create(FileName, settings))
+            using (XmlReader xread = XmlReader.Create(FileName, settings))
             {
                 // Load the document.
-                XDocument xdoc = XDocument.Load(xwrite);
+                XDocument xdoc = XDocument.Load(xread);
 
                 // Pass the root element to the parser.
                 BeginParsingXML(xdoc.Root, retval);

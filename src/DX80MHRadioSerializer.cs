@@ -134,17 +134,17 @@ namespace MultihopConfigurationTool
             theSettings.IgnoreWhitespace = true;
 
             // Create a reader.
-            using (XmlReader xwrite = XmlReader.Create(filename, theSettings))
+            using (XmlReader xread = XmlReader.Create(filename, theSettings))
             {
                 // Load the document.
-                XDocument theDoc = XDocument.Load(xwrite);
+                XDocument theDoc = XDocument.Load(xread);
 
                 // Pass the root element to the parser.
                 retval = BeginParsingXML(theDoc.Root, ref regValues);
 
                 // IMPORTANT!  Close the reader, otherwise code after calling the method
                 // will fail.
-                xwrite.Close();
+                xread.Close();
             }
             // An empty string means the root, the radio element, the type, or a non-empty register
             // list was missing. A file that cannot be read or parsed throws instead.

@@ -165,7 +165,7 @@ namespace MultihopConfigurationTool
 
                     // Payloads of 65535 bytes or more are silently cut to 65535, so that
                     // Convert.ToUInt16 below cannot overflow.
-                    int Length = (value.Count >= 65535) ? 65535 : value.Count; /* cannot exceed unint16 length */
+                    int Length = (value.Count >= ushort.MaxValue) ? ushort.MaxValue : value.Count; /* cannot exceed unint16 length */
                     _TXbinaryCommand.AddRange(value.Take(Length));
                     TXDataLength = Convert.ToUInt16(Length);
                 }

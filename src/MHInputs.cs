@@ -297,8 +297,8 @@ namespace MultihopConfigurationTool
                 ushort ConvertWarmup = 0;
                 // The register holds a slice count in a ushort, so counts past 65535 are pinned
                 // there and negative counts become 0.
-                if (temp > 65535) // 65535 == ushort.MaxValue
-                    ConvertWarmup = 65535;
+                if (temp > ushort.MaxValue)
+                    ConvertWarmup = ushort.MaxValue;
                 else if (temp < 0)
                     ConvertWarmup = 0;
                 else

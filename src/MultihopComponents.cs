@@ -55,9 +55,9 @@ namespace MultihopConfigurationTool
 	{
 		public override ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo)
 		{
-			IPAddress sampleAddtess = new IPAddress(0);//validation method
+			IPAddress sampleAddress = new IPAddress(0);//validation method
 			// The value must be a string or null. Null and empty text are rejected before parsing.
-			if (!string.IsNullOrEmpty((string)value)) if (IPAddress.TryParse((string)value, out sampleAddtess)) return ValidationResult.ValidResult;
+			if (!string.IsNullOrEmpty((string)value)) if (IPAddress.TryParse((string)value, out sampleAddress)) return ValidationResult.ValidResult;
 			return new ValidationResult(false, "Enter a valid IPv4 address");
 
 		}

@@ -287,9 +287,9 @@ namespace MultihopConfigurationTool
 			this.FireAll();
 		}
 
-		#region BLand hex and EEP func delegates
+		#region Boot loader hex and EEP func delegates
 		//**************************************
-		//BLand hex and EEP func delegates
+		//Boot loader hex and EEP func delegates
 		//**************************************
 		public static System.Func<bool, Task> ReadSignature { get; set; }
 		public static System.Func<bool, Task<string>> GetEEPROMNumberAndVersionFromDevice { get; set; }
@@ -322,8 +322,7 @@ namespace MultihopConfigurationTool
 			// device command can start in parallel.
 			this.DisableAllBut(Enabled.GetBootLoader);
 			{
-				bool thisCheckShouldBeAccomplished = AutoBoot;
-				await ReadSignature(thisCheckShouldBeAccomplished);
+				await ReadSignature(AutoBoot);
 			}
 			this.ReactivateAll();
 		}
@@ -336,10 +335,7 @@ namespace MultihopConfigurationTool
 			{
 				this.DisableAllBut(Enabled.EEPOnfile);
 				{
-					// The file name is read once into a local so the awaited call uses the name
-					// chosen in the dialog.
-					string thisMustNotRunDuringReprogramming = EEPROMFileFromDiskName;
-					EEPROMNumberAndVersionOnDisk = await GetEEPROMNumberAndVersionFromFile(thisMustNotRunDuringReprogramming);
+					EEPROMNumberAndVersionOnDisk = await GetEEPROMNumberAndVersionFromFile(EEPROMFileFromDiskName);
 				}
 				this.ReactivateAll();
 			}
@@ -353,8 +349,7 @@ namespace MultihopConfigurationTool
 			{
 				this.DisableAllBut(Enabled.HexOnfile);
 				{
-					string thisMustNotRunDuringReprogramming = HexFileFromDiskName;
-					HexNumberAndVersionOnDisk = await GetHexNumberAndVersionFromFile(thisMustNotRunDuringReprogramming);
+					HexNumberAndVersionOnDisk = await GetHexNumberAndVersionFromFile(HexFileFromDiskName);
 				}
 				this.ReactivateAll();
 			}
@@ -366,11 +361,8 @@ namespace MultihopConfigurationTool
 			{
 				this.DisableAllBut(Enabled.ReadEEP);
 
-				// AutoBoot is read before the await so the whole read uses the value from when the
-				// command started.
-				bool thisCheckShouldBeAccomplished = AutoBoot;
 				//may never get written
-				List<byte> temp = await ReadEntireEEPROMFromDevice(thisCheckShouldBeAccomplished);
+				List<byte> temp = await ReadEntireEEPROMFromDevice(AutoBoot);
 
 				// A null or empty read, or a zero part number, writes no file, but the buttons are
 				// still reactivated below.
@@ -403,9 +395,8 @@ namespace MultihopConfigurationTool
 			{
 				this.DisableAllBut(Enabled.ReadHex);
 
-				bool thisCheckShouldBeAccomplished = AutoBoot;
 				//may never get written
-				List<byte> temp = await ReadEntireHexFromDevice(thisCheckShouldBeAccomplished);
+				List<byte> temp = await ReadEntireHexFromDevice(AutoBoot);
 
 				if (temp != null && temp.Count >= 1 && CurrentBootLoader.PartNumber != 0)
 				{
@@ -469,12 +460,12 @@ namespace MultihopConfigurationTool
 				// straight to ReactivateAll.
 				if (tempList != null && tempList.Count > 0)
 				{
-					bool thisCheckShouldBeAccomplished = AutoBoot;
+					bool autoBoot = AutoBoot;
 					bool verifyPartNumber = VerifyPartNumber;
 					this.DisableAllBut(Enabled.WriteEEP);
 
 					await WriteEEPROMToDevice(tempList,
-						thisCheckShouldBeAccomplished,
+						autoBoot,
 						verifyPartNumber);
 				}
 
@@ -516,14 +507,14 @@ namespace MultihopConfigurationTool
 				
 				if (tempList != null && tempList.Count > 0)
 				{
-					bool thisCheckShouldBeAccomplished = AutoBoot;
+					bool autoBoot = AutoBoot;
 					bool verifyPartNumber = VerifyPartNumber;
 					// AutoBoot and VerifyPartNumber are captured before disabling and awaiting, so
 					// toggling the checkbox mid-write has no effect on this write.
 					this.DisableAllBut(Enabled.WriteHex);
 
 					await WriteHexToDevice(tempList,
-						thisCheckShouldBeAccomplished,
+						autoBoot,
 						verifyPartNumber);
 				}
 

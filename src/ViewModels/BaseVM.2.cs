@@ -363,9 +363,6 @@ namespace MultihopConfigurationTool.ViewModels
             // away.
             CommandManager.InvalidateRequerySuggested();
 
-
-            var tempman = ManualRadioSelection;
-
             int Slid = 0;
             int? MHaddr = null;
             DeviceConfigSetAddress(out Slid, out MHaddr);
@@ -417,7 +414,7 @@ namespace MultihopConfigurationTool.ViewModels
             if (ConfigurationRadioIDIsMHID)
             {
                 mhaddr = ConfigurationRadioID;
-                tslid = 250;
+                tslid = BannerWirelessDevice.MultihopRouteSlaveID;
             }
             else
             {
@@ -519,7 +516,7 @@ namespace MultihopConfigurationTool.ViewModels
                 {
                     // A multihop device ID is reached through slave ID 250, the same convention as
                     // DeviceConfigSetAddress.
-                    theRole = _mainDevice.DX80Multihop_GetRole(250, deviceID, null);
+                    theRole = _mainDevice.DX80Multihop_GetRole(BannerWirelessDevice.MultihopRouteSlaveID, deviceID, null);
 
                 }
                 else

@@ -149,10 +149,10 @@ namespace MultihopConfigurationTool.ViewModels
         {
             //initialize the remap register values
             RemapRegisterValues = new List<DX80MultiHopRadio.RemapRegister>();
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < DX80MultiHopRadio.NumberOfRemapSlots; i++)
             {
                 //DX80 remap registers are MODBUS IDs 101 thru 116 (inclusive)
-                RemapRegisterValues.Add(new DX80MultiHopRadio.RemapRegister(index:i+101));
+                RemapRegisterValues.Add(new DX80MultiHopRadio.RemapRegister(index:i+DX80MultiHopRadio.FirstRemapSlot));
             }
             //initialize reset parameters
             RestoreReinitialize = false;
@@ -381,7 +381,7 @@ namespace MultihopConfigurationTool.ViewModels
                 if (reply.Item1 && !_AppWideTokenSource.IsCancellationRequested)
                 {
                     //get registers to query
-                    List<ushort> readList = Enumerable.Range(101, 16).Select(x => (ushort)x).ToList();
+                    List<ushort> readList = Enumerable.Range(DX80MultiHopRadio.FirstRemapSlot, DX80MultiHopRadio.NumberOfRemapSlots).Select(x => (ushort)x).ToList();
                     IntProgressBarUpdater(1);
                     var data = await ReadMHConfigData(readList, reply.Item2, reply.Item3);
                     IntProgressBarUpdater(1);
