@@ -164,7 +164,7 @@ namespace MultihopConfigurationTool
             }
         }
 
-        #region DependenyProperty_Time
+        #region DependencyProperty_Time
         public DX80MultiHopRadio.TimeSlice Time
         {
             get { return (DX80MultiHopRadio.TimeSlice)GetValue(TimeProperty); }

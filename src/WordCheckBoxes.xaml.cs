@@ -8,7 +8,7 @@ using System.Windows.Media.Animation;
 namespace MultihopConfigurationTool
 {
     /// <summary>
-    /// Interaction logic for WordCheckboxes.xaml
+    /// Interaction logic for WordCheckBoxes.xaml
     /// </summary>
     public partial class WordCheckBoxes : UserControl
     {
