@@ -25,7 +25,7 @@ namespace MultihopConfigurationTool
         public static Action CancellationAction { get; set; }
         public static bool Connected { get; set; }
         public static bool CommsAvailable { get; set; }
-        protected static string prevConent { get; set; }
+        protected static string prevContent { get; set; }
         protected static AsyncCommand Caller { get; set; }
 
         public AsyncCommand(Func<Task> executDelegate)
@@ -50,13 +50,13 @@ namespace MultihopConfigurationTool
                         tcast = param as Button;
                         // The caption is saved in a static field, so it relies on only one command
                         // running at once.
-                        prevConent = tcast.Content.ToString();
+                        prevContent = tcast.Content.ToString();
                         tcast.Content = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                     }
                     else if (param is MenuItem)
                     {
                         tmenu = param as MenuItem;
-                        prevConent = tmenu.Header.ToString();
+                        prevContent = tmenu.Header.ToString();
                         tmenu.Header = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                     }
                 }
@@ -71,9 +71,9 @@ namespace MultihopConfigurationTool
                     MessageBox.Show(ex.Message);
                 }
                 if (tcast != null)
-                    tcast.Content = prevConent;
+                    tcast.Content = prevContent;
                 else if (tmenu != null)
-                    tmenu.Header = prevConent;
+                    tmenu.Header = prevContent;
                 Caller = null;
                 CommandManager.InvalidateRequerySuggested();
             }

@@ -39,19 +39,19 @@ namespace MultihopConfigurationTool
                     if (CanCancel)
                     {
                         tcast = param as Button;
-                        prevConent = tcast.Content.ToString();
+                        prevContent = tcast.Content.ToString();
                         tcast.Content = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                     }
                     else
                     {
                         tcast = param as Button;
-                        prevConent = tcast.Content.ToString();
+                        prevContent = tcast.Content.ToString();
                         tcast.Content = "Working";
                     }
                 }
                 await _Delegate();
                 if (tcast != null)
-                    tcast.Content = prevConent;
+                    tcast.Content = prevContent;
                 Caller = null;
                 CommandManager.InvalidateRequerySuggested();
             }

@@ -262,9 +262,8 @@ namespace MultihopConfigurationTool
             get
             {
                 // The stored value is a count of time slices; (int)TimeSlice is read as
-                // milliseconds and 10000 converts milliseconds to ticks. With a 40 ms slice, a
-                // stored 5 reads back as 200 ms.
-                return new TimeSpan((_SwitchPowerParameters[InputSwitchPowerOffset.Warmup] ?? 0) * (int)TimeSlice * (long)10000);
+                // milliseconds. With a 40 ms slice, a stored 5 reads back as 200 ms.
+                return new TimeSpan((_SwitchPowerParameters[InputSwitchPowerOffset.Warmup] ?? 0) * (int)TimeSlice * TimeSpan.TicksPerMillisecond);
             }
             set
             {
@@ -304,7 +303,7 @@ namespace MultihopConfigurationTool
                 else
                     ConvertWarmup = Convert.ToUInt16(temp);
 
-                _SwitchPowerParameters[InputSwitchPowerOffset.Warmup] = Convert.ToUInt16(ConvertWarmup);
+                _SwitchPowerParameters[InputSwitchPowerOffset.Warmup] = ConvertWarmup;
                 OnPropertyChanged();
             }
         }

@@ -28,7 +28,7 @@ namespace MultihopConfigurationTool
                     // Any non-null parameter is assumed to be a Button; anything else would leave
                     // tcast null and fail on the next line.
                     tcast = param as Button;
-                    prevConent = tcast.Content.ToString();
+                    prevContent = tcast.Content.ToString();
                     tcast.Content = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                 }
                 try
@@ -41,7 +41,7 @@ namespace MultihopConfigurationTool
                     MessageBox.Show(ex.Message);
                 }
                 if (tcast != null)
-                    tcast.Content = prevConent;
+                    tcast.Content = prevContent;
                 Caller = null;
                 CommandManager.InvalidateRequerySuggested();
             }

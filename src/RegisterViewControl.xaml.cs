@@ -83,7 +83,7 @@ namespace MultihopConfigurationTool
             }
             set
             {
-                if (value && value == true)
+                if (value)
                 {
                     ReadButtonText = _ReadPollingText;
                     RegisterReadCommand = _StartPollingCommand;

@@ -30,7 +30,7 @@ namespace MultihopConfigurationTool
                 if (param != null && param is Button)
                 {
                     tcast = param as Button;
-                    prevConent = tcast.Content.ToString();
+                    prevContent = tcast.Content.ToString();
                     tcast.Content = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                 }
                 try
@@ -46,7 +46,7 @@ namespace MultihopConfigurationTool
                     MessageBox.Show(ex.Message);
                 }
                 if (tcast != null)
-                    tcast.Content = prevConent;
+                    tcast.Content = prevContent;
                 CommandManager.InvalidateRequerySuggested();
             }
         }

@@ -27,12 +27,12 @@ namespace MultihopConfigurationTool
                 if (param != null && param is Button)
                 {
                     tcast = param as Button;
-                    prevConent = tcast.Content.ToString();
+                    prevContent = tcast.Content.ToString();
                     tcast.Content = MultihopConfigurationTool.ViewModels.BaseVM.CancelVerbiage;
                 }
                 StopPolling();
                 if (tcast != null)
-                    tcast.Content = prevConent;
+                    tcast.Content = prevContent;
                 Caller = null;
                 CommandManager.InvalidateRequerySuggested();
             }

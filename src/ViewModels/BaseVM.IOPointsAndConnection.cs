@@ -491,7 +491,7 @@ namespace MultihopConfigurationTool.ViewModels
 
                 if ((commType == Comms.ConnectionType.Serial) || (commType == Comms.ConnectionType.DXMSerial))
                 {
-                    _mainDevice.BaudRate = Convert.ToInt32(Baud);
+                    _mainDevice.BaudRate = Baud;
                     _mainDevice.Parity = parity;
                     _mainDevice.CommPort = commPort;
                 }
@@ -594,7 +594,7 @@ namespace MultihopConfigurationTool.ViewModels
 
             if ((Properties.Settings.Default.LastGatewayModbusID != 0) && (Properties.Settings.Default.LastGatewayModbusID >= 1) && (Properties.Settings.Default.LastGatewayModbusID <= 65535))
             {
-                ModbusMasterID = Convert.ToInt32(Properties.Settings.Default.LastGatewayModbusID);
+                ModbusMasterID = Properties.Settings.Default.LastGatewayModbusID;
             }
 
             ModbusMasterISMHID = Properties.Settings.Default.LastAddressIsMH;
@@ -733,7 +733,7 @@ namespace MultihopConfigurationTool.ViewModels
         {
             if ((commType == Comms.ConnectionType.Serial) || (commType == Comms.ConnectionType.DXMSerial))
             {
-                _mainDevice.BaudRate = Convert.ToInt32(Baud);
+                _mainDevice.BaudRate = Baud;
                 _mainDevice.Parity = parity;
                 _mainDevice.CommPort = commPort;
             }
@@ -771,7 +771,7 @@ namespace MultihopConfigurationTool.ViewModels
 
                 if ((CommType == Comms.ConnectionType.Serial) || (CommType == Comms.ConnectionType.DXMSerial))
                 {
-                    _mainDevice.BaudRate = Convert.ToInt32(Baud);
+                    _mainDevice.BaudRate = Baud;
                     _mainDevice.Parity = Parity;
                     _mainDevice.CommPort = CommPort;
                 }
