@@ -104,18 +104,11 @@ namespace MultihopConfigurationTool
             /// </summary>
             public static DeviceTreeNode FindNode(DeviceTreeNode node, int deviceID)
             {
-                int? nullTest;
-
-
-
                 #region findNode
 
                 // DeviceAddress is nullable, so a node with a null address never matches any
                 // deviceID.
-                nullTest = node.DeviceAddress;
-
-
-                if (nullTest == deviceID)
+                if (node.DeviceAddress == deviceID)
                 {
                     return node;
                 }
@@ -129,10 +122,10 @@ namespace MultihopConfigurationTool
                         // returned.
                         foreach (DeviceTreeNode dn in node.SubNodes)
                         {
-                            DeviceTreeNode rh = FindNode(dn, deviceID);
-                            if (rh != null)//check null
+                            DeviceTreeNode found = FindNode(dn, deviceID);
+                            if (found != null)//check null
                             {
-                                return rh;
+                                return found;
                             }
 
                         }
